@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.Settings;
+using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Notification;
+
+namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn
+{
+	internal static class AlarmRuleExtensions
+	{
+		public static List<NotificationProperty> CreateDefaultNotificationProperties( this IAlarmRule alarmRule )
+		{
+			var contexts = new List<NotificationProperty>
+			{
+				new NotificationProperty( "PiWeb.General.Language", alarmRule.Language.Name ),
+			};
+			contexts.Add( new NotificationProperty( "PiWeb.General.AlarmRuleDefinitionUuid", alarmRule.Rule.Uuid.ToString() ) );
+			IncludeRuleProperty( contexts, alarmRule, "PiWeb.Config.Filter.CharacteristicName" );
+			IncludeRuleProperty( contexts, alarmRule, "PiWeb.Config.Filter.Characteristic" );
+			IncludeRuleProperty( contexts, alarmRule, "PiWeb.Config.Filter.Measurement" );
+			return contexts;
+		}
+
+		private static void IncludeRuleProperty( ICollection<NotificationProperty> properties, IAlarmRule alarmRule, string rulePropertyName )
+		{
+			if ( !alarmRule.PropertyConfiguration.TryGetValue( rulePropertyName, out PropertyValue characteristicNameValue ) )
+				return;
+
+			properties.Add( new NotificationProperty( rulePropertyName, characteristicNameValue.ToSerializableString() ) );
+		}
+	}
+}

@@ -1,0 +1,26 @@
+using System;
+using System.Collections.Generic;
+
+namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Notification
+{
+    using NotificationService.NotificationFilter;
+
+    public interface INotificationRepository
+    {
+        void CreateNotifications(IEnumerable<Notification> notifications, string userName);
+
+        IEnumerable<Notification> GetNotifications(NotificationCondition notificationCondition, string userName, NotificationsPageKey pageKey);
+
+        Notification GetNotification(Guid notificationUuid, string userName);
+
+        IEnumerable<Notification> GetNotificationsByUuid(IEnumerable<Guid> notificationUuids, string userName, NotificationsPageKey pageKey);
+
+        void UpdateNotifications(IEnumerable<Notification> notifications, string userName);
+
+        void UpdateUserStatus(Guid notificationUuid, string userName, NotificationUserStatus status);
+
+        int DeleteNotifications(IEnumerable<Guid> notificationUuids, string userName);
+
+        IEnumerable<Guid> GetDeletedNotifications(DateTime? since, string userName);
+    }
+}

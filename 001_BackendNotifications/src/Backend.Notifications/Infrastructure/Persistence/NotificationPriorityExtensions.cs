@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Notification;
+using Zenlelio.WELVIREL.PiWeb.Backend.Orm.Model.Notifications.Mapping;
+using Zenlelio.WELVIREL.PiWeb.Common.Collections;
+
+namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.Persistence
+{
+    internal static class NotificationPriorityExtensions
+    {
+        private static readonly IBidiDictionary<AlarmService.Priority, NotificationPriority> Map
+            = new BidiDictionary<AlarmService.Priority, NotificationPriority>(new Dictionary<AlarmService.Priority, NotificationPriority>
+            {
+                { AlarmService.Priority.Critical, NotificationPriority.Critical },
+                { AlarmService.Priority.High, NotificationPriority.High },
+                { AlarmService.Priority.Medium, NotificationPriority.Medium },
+                { AlarmService.Priority.Low, NotificationPriority.Low }
+            });
+
+        public static NotificationPriority ToMapping(this AlarmService.Priority state)
+        {
+            return Map[state];
+        }
+
+        public static AlarmService.Priority ToCore(this NotificationPriority state)
+        {
+            return Map[state];
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.MergeStrategy;
+
+public enum NotificationMergeInfoType
+{
+    Replace,
+    Delete
+}

@@ -1,0 +1,9 @@
+using JetBrains.Annotations;
+
+namespace Zenlelio.WELVIREL.PiWeb.HttpApi.InMemory
+{
+    public interface IServiceConnectionFactory
+    {
+        ServiceConnection Create([NotNull] string connectionName);
+    }
+}
