@@ -1,0 +1,99 @@
+// Stand-in for the server's security context and the authentication settings it is built from.
+using System;
+using Zenlelio.WELVIREL.PiWeb.Backend.Application.Security.Authentication;
+using Zenlelio.WELVIREL.PiWeb.Backend.Orm;
+
+namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.Security
+{
+	public enum SecurityState
+	{
+		Unauthenticated,
+		Authenticated,
+		Administrator
+	}
+
+	public enum SecurityMode
+	{
+		Database,
+		Disabled
+	}
+
+	public enum StaticAdminOverride
+	{
+		False,
+		True
+	}
+
+	public interface ISecurityContext
+	{
+		SecurityState SecurityState { get; }
+
+		string UserName { get; }
+	}
+
+	/// <summary>The security information of the database, as the server caches it.</summary>
+	public partial class SecuritySnapshot
+	{ }
+
+	public static partial class CacheHandler
+	{
+		public static SecuritySnapshot GetSecuritySnapshot(IQdbDataContextConnection connection)
+		{
+			return connection.Database.Component(() => new SecuritySnapshot());
+		}
+	}
+
+	public partial class SecurityContext : ISecurityContext
+	{
+		public SecurityContext(DatabaseAuthenticationSettings authenticationSettings, DatabaseSettings databaseSettings, SecuritySnapshot snapshot, IAuthenticator authenticator, StaticAdminOverride adminOverride)
+		{
+			AuthenticationSettings = authenticationSettings ?? throw new ArgumentNullException(nameof(authenticationSettings));
+			Snapshot = snapshot;
+			Authenticator = authenticator ?? throw new ArgumentNullException(nameof(authenticator));
+			AdminOverride = adminOverride;
+		}
+
+		public DatabaseAuthenticationSettings AuthenticationSettings { get; }
+
+		public SecuritySnapshot Snapshot { get; }
+
+		public IAuthenticator Authenticator { get; }
+
+		public StaticAdminOverride AdminOverride { get; }
+
+		public string UserName => Authenticator.UserName ?? "";
+
+		public SecurityState SecurityState => AdminOverride == StaticAdminOverride.True
+			? SecurityState.Administrator
+			: string.IsNullOrEmpty(UserName) ? SecurityState.Unauthenticated : SecurityState.Authenticated;
+	}
+}
+
+namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.Security.Authentication
+{
+	public interface IAuthenticator
+	{
+		string UserName { get; }
+	}
+
+	public interface IAuthenticationSettings
+	{
+		SecurityMode SecurityMode { get; }
+
+		SecurityState SecurityState { get; }
+	}
+
+	public class DatabaseAuthenticationSettings : IAuthenticationSettings
+	{
+		public DatabaseAuthenticationSettings(DatabaseSettings databaseSettings)
+		{
+			DatabaseSettings = databaseSettings;
+		}
+
+		public DatabaseSettings DatabaseSettings { get; }
+
+		public SecurityMode SecurityMode => SecurityMode.Database;
+
+		public SecurityState SecurityState => SecurityState.Authenticated;
+	}
+}
