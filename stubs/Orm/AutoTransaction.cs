@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace Zenlelio.WELVIREL.PiWeb.Backend.Orm
 {
-	public sealed class AutoTransaction : IDisposable
+	public sealed class AutoTransaction : Transaction.ITransaction
 	{
 		[ThreadStatic]
 		private static Dictionary<InMemoryDatabase, int> _Depths;
@@ -54,5 +54,13 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Orm
 				_Database.Exit();
 			}
 		}
+	}
+}
+
+namespace Zenlelio.WELVIREL.PiWeb.Backend.Orm.Transaction
+{
+	public interface ITransaction : IDisposable
+	{
+		void Commit();
 	}
 }

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Zenlelio.WELVIREL.PiWeb.ORM;
 using Zenlelio.WELVIREL.PiWeb.ORM.Schemas;
 using Zenlelio.WELVIREL.PiWeb.ORM.Tables;
 
@@ -24,17 +25,8 @@ namespace Zenlelio.WELVIREL.PiWeb.ORM.Schemas
 	}
 }
 
-namespace Zenlelio.WELVIREL.PiWeb.ORM.Conditions
+namespace Zenlelio.WELVIREL.PiWeb.ORM
 {
-	public enum CompareMode
-	{
-		Smaller,
-		Less = Smaller,
-		LessOrEqual,
-		Greater,
-		GreaterOrEqual
-	}
-
 	/// <summary>Compares stored values as a database does: enums by their number, strings ordinally, DateTimeOffsets in UTC.</summary>
 	public sealed class ValueComparer : IComparer<object>, IEqualityComparer<object>
 	{
@@ -83,6 +75,18 @@ namespace Zenlelio.WELVIREL.PiWeb.ORM.Conditions
 			return value is string s && _IgnoreCase ? StringComparer.OrdinalIgnoreCase.GetHashCode(s) : value?.GetHashCode() ?? 0;
 		}
 	}
+}
+
+namespace Zenlelio.WELVIREL.PiWeb.ORM.Conditions
+{
+	public enum CompareMode
+	{
+		Smaller,
+		Less = Smaller,
+		LessOrEqual,
+		Greater,
+		GreaterOrEqual
+	}
 
 	public sealed class ColumnReference
 	{
@@ -96,16 +100,16 @@ namespace Zenlelio.WELVIREL.PiWeb.ORM.Conditions
 
 	public abstract class Condition
 	{
-		public static readonly Condition True = new StaticCondition(true);
-		public static readonly Condition False = new StaticCondition(false);
+		public static readonly Condition True = new ConstantCondition(true);
+		public static readonly Condition False = new ConstantCondition(false);
 
 		internal abstract bool Matches(object row);
 
-		public static Condition And(params Condition[] conditions) => new AndCondition(conditions);
+		public static Condition And(params Condition[] conditions) => new AllCondition(conditions);
 
-		public static Condition Or(params Condition[] conditions) => new OrCondition(conditions);
+		public static Condition Or(params Condition[] conditions) => new AnyCondition(conditions);
 
-		public static Condition Not(Condition condition) => new NotCondition(condition);
+		public static Condition Not(Condition condition) => new NegatedCondition(condition);
 
 		public static Condition IsEqual(TableColumn column, object value, bool ignoreCase = false) => new IsEqualCondition(column, value, ignoreCase);
 
@@ -155,9 +159,9 @@ namespace Zenlelio.WELVIREL.PiWeb.ORM.Conditions
 		public override int GetHashCode() => base.GetHashCode();
 	}
 
-	public sealed class StaticCondition : Condition
+	public sealed class ConstantCondition : Condition
 	{
-		internal StaticCondition(bool value)
+		internal ConstantCondition(bool value)
 		{
 			Value = value;
 		}
@@ -167,9 +171,9 @@ namespace Zenlelio.WELVIREL.PiWeb.ORM.Conditions
 		internal override bool Matches(object row) => Value;
 	}
 
-	public sealed class AndCondition : Condition
+	public sealed class AllCondition : Condition
 	{
-		internal AndCondition(Condition[] conditions)
+		internal AllCondition(Condition[] conditions)
 		{
 			Conditions = conditions.Where(c => c != null).ToArray();
 		}
@@ -179,9 +183,9 @@ namespace Zenlelio.WELVIREL.PiWeb.ORM.Conditions
 		internal override bool Matches(object row) => Conditions.All(c => c.Matches(row));
 	}
 
-	public sealed class OrCondition : Condition
+	public sealed class AnyCondition : Condition
 	{
-		internal OrCondition(Condition[] conditions)
+		internal AnyCondition(Condition[] conditions)
 		{
 			Conditions = conditions.Where(c => c != null).ToArray();
 		}
@@ -191,9 +195,9 @@ namespace Zenlelio.WELVIREL.PiWeb.ORM.Conditions
 		internal override bool Matches(object row) => Conditions.Any(c => c.Matches(row));
 	}
 
-	public sealed class NotCondition : Condition
+	public sealed class NegatedCondition : Condition
 	{
-		internal NotCondition(Condition condition)
+		internal NegatedCondition(Condition condition)
 		{
 			Condition = condition;
 		}

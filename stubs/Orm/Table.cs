@@ -5,15 +5,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Zenlelio.WELVIREL.PiWeb.Backend.Orm;
+using Zenlelio.WELVIREL.PiWeb.ORM;
 using Zenlelio.WELVIREL.PiWeb.ORM.Conditions;
 using Zenlelio.WELVIREL.PiWeb.ORM.Queries;
-
-namespace Zenlelio.WELVIREL.PiWeb.ORM
-{
-	/// <summary>Marks the namespace of the generic ORM.</summary>
-	internal static class OrmNamespace
-	{ }
-}
 
 namespace Zenlelio.WELVIREL.PiWeb.ORM.Tables
 {

@@ -5,11 +5,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Notification
 {
     using NotificationService.NotificationFilter;
 
-    public interface INotificationRepository
+    public partial interface INotificationRepository
     {
         void CreateNotifications(IEnumerable<Notification> notifications, string userName);
-
-        IEnumerable<Notification> GetNotifications(NotificationCondition notificationCondition, string userName, NotificationsPageKey pageKey);
 
         Notification GetNotification(Guid notificationUuid, string userName);
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Notification;
-using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.Persistence.DataTypeWrapper;
 using Zenlelio.WELVIREL.PiWeb.Backend.Orm.Model.Notifications.Mapping;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 

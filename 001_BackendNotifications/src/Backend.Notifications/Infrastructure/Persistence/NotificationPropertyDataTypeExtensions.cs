@@ -2,7 +2,8 @@ using System.Collections.Generic;
 using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Notification;
 using Zenlelio.WELVIREL.PiWeb.Backend.Orm.Model.Notifications.Mapping;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
-using static Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Notification.NotificationService;
+using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.NotificationService;
+using NotificationDataType = Zenlelio.WELVIREL.PiWeb.Backend.Orm.Model.Notifications.Mapping.NotificationDataType;
 
 namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.Persistence
 {

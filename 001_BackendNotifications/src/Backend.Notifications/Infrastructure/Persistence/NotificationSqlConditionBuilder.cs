@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using NotificationService.NotificationFilter;
-using NotificationService.NotificationFilter.Conditions;
-using NotificationService.NotificationFilter.Operations;
+using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.NotificationService.NotificationFilter;
+using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.NotificationService.NotificationFilter.Conditions;
+using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.NotificationService.NotificationFilter.Operations;
 using Zenlelio.WELVIREL.PiWeb.Backend.Orm.Model;
 using Zenlelio.WELVIREL.PiWeb.Backend.Orm.Model.Notifications.Tables;
 using Zenlelio.WELVIREL.PiWeb.ORM.Conditions;

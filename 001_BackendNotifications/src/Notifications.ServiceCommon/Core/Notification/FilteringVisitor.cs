@@ -36,7 +36,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Notification
 
 		private static bool EvalComparisonOperation<T>(ComparisonOperation operation, T leftValue, IEnumerable<T> rightValues)
 		{
-			if (operation == ComparisonOperation.ContainedInList)
+			if (operation == ComparisonOperation.Contains)
 			{
 				return rightValues.Contains(leftValue);
 			}
@@ -51,11 +51,11 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Notification
 					return compareResult != 0;
 				case ComparisonOperation.GreaterThan:
 					return compareResult > 0;
-				case ComparisonOperation.GreaterThanOrEqual:
+				case ComparisonOperation.GreaterThanEqual:
 					return compareResult >= 0;
 				case ComparisonOperation.LessThan:
 					return compareResult < 0;
-				case ComparisonOperation.LessThanOrEqual:
+				case ComparisonOperation.LessThanEqual:
 					return compareResult <= 0;
 				default:
 					throw new InvalidOperationException($"Unknown operation type: {operation}");
@@ -64,12 +64,12 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Notification
 
 		private static bool EvalStringComparisonOperation(StringComparisonOperation operation, string leftValue, IEnumerable<string> rightValues, Regex rhsRegex)
 		{
-			if (operation == StringComparisonOperation.ContainedInList)
+			if (operation == StringComparisonOperation.Contains)
 			{
 				return rightValues.Contains(leftValue, StringComparer.Ordinal);
 			}
 
-			if (operation == StringComparisonOperation.CompareRegex)
+			if (operation == StringComparisonOperation.Wildcard)
 			{
 				if (rhsRegex == null)
 				{
@@ -89,11 +89,11 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Notification
 					return compareResult != 0;
 				case StringComparisonOperation.GreaterThan:
 					return compareResult > 0;
-				case StringComparisonOperation.GreaterThanOrEqual:
+				case StringComparisonOperation.GreaterThanEqual:
 					return compareResult >= 0;
 				case StringComparisonOperation.LessThan:
 					return compareResult < 0;
-				case StringComparisonOperation.LessThanOrEqual:
+				case StringComparisonOperation.LessThanEqual:
 					return compareResult <= 0;
 				default:
 					throw new InvalidOperationException($"Unknown operation type: {operation}");
@@ -102,7 +102,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Notification
 
 		private static bool EvalEqualityOperation<T>(EqualityOperation operation, T leftValue, IEnumerable<T> rightValues)
 		{
-			if (operation == EqualityOperation.ContainedInList)
+			if (operation == EqualityOperation.Contains)
 			{
 				return rightValues.Contains(leftValue);
 			}

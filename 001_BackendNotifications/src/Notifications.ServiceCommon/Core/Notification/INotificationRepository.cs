@@ -7,7 +7,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Notification
 	/// <summary>
 	/// A notificationRepository provides access to the notifications in a data connection for a user.
 	/// </summary>
-	public interface INotificationRepository
+	public partial interface INotificationRepository
 	{
 		/// <summary>
 		/// Adds and persists notifications to the group.

@@ -17,21 +17,21 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Notification
 					DataType = NotificationPropertyDataType.String;
 					break;
 				case int _:
-					DataType = NotificationPropertyDataType.Int;
+					DataType = NotificationPropertyDataType.Integer;
 					break;
 				case double _:
-					DataType = NotificationPropertyDataType.Double;
+					DataType = NotificationPropertyDataType.Numeric;
 					break;
 				case DateTimeOffset dateTimeOffset:
-					DataType = NotificationPropertyDataType.Timestamp;
+					DataType = NotificationPropertyDataType.DateTime;
 					Value = dateTimeOffset.Truncate(NotificationFacts.DateTimePrecision);
 					break;
 				case DateTime dateTime:
-					DataType = NotificationPropertyDataType.Timestamp;
+					DataType = NotificationPropertyDataType.DateTime;
 					Value = new DateTimeOffset(dateTime).Truncate(NotificationFacts.DateTimePrecision);
 					break;
 				case bool _:
-					DataType = NotificationPropertyDataType.Bool;
+					DataType = NotificationPropertyDataType.Boolean;
 					break;
 				default:
 					throw new ArgumentOutOfRangeException(nameof(value), "The type of value is not supported.");
@@ -56,7 +56,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Notification
 
 		public bool GetBoolValue()
 		{
-			if (DataType == NotificationPropertyDataType.Bool)
+			if (DataType == NotificationPropertyDataType.Boolean)
 			{
 				return (bool)Value;
 			}
@@ -66,7 +66,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Notification
 
 		public int GetIntValue()
 		{
-			if (DataType == NotificationPropertyDataType.Int)
+			if (DataType == NotificationPropertyDataType.Integer)
 			{
 				return (int)Value;
 			}
@@ -76,7 +76,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Notification
 
 		public double GetDoubleValue()
 		{
-			if (DataType == NotificationPropertyDataType.Double)
+			if (DataType == NotificationPropertyDataType.Numeric)
 			{
 				return (double)Value;
 			}
@@ -86,7 +86,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Notification
 
 		public DateTimeOffset GetDatetimeValue()
 		{
-			if (DataType == NotificationPropertyDataType.Timestamp)
+			if (DataType == NotificationPropertyDataType.DateTime)
 			{
 				return (DateTimeOffset)Value;
 			}

@@ -14,12 +14,12 @@ using Zenlelio.WELVIREL.PiWeb.ORM;
 using Zenlelio.WELVIREL.PiWeb.ORM.Conditions;
 using Zenlelio.WELVIREL.PiWeb.ORM.Queries;
 using Zenlelio.WELVIREL.PiWeb.ORM.Tables;
-using NotificationService;
-using NotificationService.NotificationFilter;
+using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.NotificationService.NotificationFilter;
+using NotificationProperty = Zenlelio.WELVIREL.PiWeb.Backend.Orm.Model.Notifications.Mapping.NotificationProperty;
 
 namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.Persistence
 {
-    public class NotificationRepository : INotificationRepository
+    public partial class NotificationRepository : INotificationRepository
     {
         private readonly IQdbDataContextConnection _Connection;
 

@@ -116,7 +116,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.WebServic
                 var model = RestClientHelper.DeserializeObject<NotificationService.NotificationPutViewModel>(data);
                 try
                 {
-                    _NotificationService.SetNotificationUserStatus(uuid, model.IsRead ? NotificationService.ReadState.Read : NotificationService.ReadState.Unread, model.IsMarked ? NotificationService.MarkState.Marked : NotificationService.MarkState.NotMarked, model.IsChanged ? NotificationService.ChangeState.Changed : NotificationService.ChangeState.Unchanged);
+                    _NotificationService.SetNotificationUserStatus(uuid, model.IsRead ? NotificationService.ReadState.Read : NotificationService.ReadState.Unread, model.IsMarked ? NotificationService.MarkState.Marked : NotificationService.MarkState.Unmarked, model.IsChanged ? NotificationService.ChangeState.Changed : NotificationService.ChangeState.NotChanged);
                 }
                 catch (NotFoundException)
                 {

@@ -60,7 +60,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.WebServic
                     value = (double)property.Value;
                     break;
                 case NotificationService.NotificationPropertyDataType.DateTime:
-                    value = ((DateTime) property.Value).ToUniversalTime()
+                    value = ((DateTimeOffset) property.Value).ToUniversalTime()
                         .ToString("o", CultureInfo.InvariantCulture);
                     break;
                 case NotificationService.NotificationPropertyDataType.Boolean:
