@@ -17,10 +17,93 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections
 
 		public static IEnumerable<T> FilterNull<T>(this IEnumerable<T> source) where T : class => source.Where(item => item != null);
 
+		public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+		{
+			foreach (var item in source)
+				action(item);
+		}
+
+		public static List<T> GetRange<T>(this IEnumerable<T> source, int index, int count) => source.Skip(index).Take(count).ToList();
+
 		public static void Deconstruct<TKey, TValue>(this KeyValuePair<TKey, TValue> pair, out TKey key, out TValue value)
 		{
 			key = pair.Key;
 			value = pair.Value;
+		}
+	}
+
+	public class ReadOnlyList<T> : System.Collections.ObjectModel.ReadOnlyCollection<T>
+	{
+		public ReadOnlyList(IEnumerable<T> items) : base(items.ToList())
+		{ }
+	}
+
+	/// <summary>A cache that keeps the most recently used entries: when it holds more than <c>maxSize</c> entries it shrinks to <c>size</c>.</summary>
+	public class LruCache<TKey, TValue>
+	{
+		private readonly int _Size;
+		private readonly int _MaxSize;
+		private readonly Dictionary<TKey, LinkedListNode<KeyValuePair<TKey, TValue>>> _Entries = new Dictionary<TKey, LinkedListNode<KeyValuePair<TKey, TValue>>>();
+		private readonly LinkedList<KeyValuePair<TKey, TValue>> _Order = new LinkedList<KeyValuePair<TKey, TValue>>();
+		private readonly object _Lock;
+
+		public LruCache(int size, int maxSize, bool synchronized)
+		{
+			_Size = size;
+			_MaxSize = Math.Max(size, maxSize);
+			_Lock = synchronized ? new object() : null;
+		}
+
+		private T Locked<T>(Func<T> action)
+		{
+			if (_Lock == null)
+				return action();
+			lock (_Lock)
+				return action();
+		}
+
+		public bool TryGetValue(TKey key, out TValue value)
+		{
+			var node = Locked(() =>
+			{
+				if (!_Entries.TryGetValue(key, out var found))
+					return null;
+				_Order.Remove(found);
+				_Order.AddFirst(found);
+				return found;
+			});
+			value = node == null ? default : node.Value.Value;
+			return node != null;
+		}
+
+		public void Add(TKey key, TValue value)
+		{
+			Locked(() =>
+			{
+				if (_Entries.TryGetValue(key, out var existing))
+					_Order.Remove(existing);
+				_Entries[key] = _Order.AddFirst(new KeyValuePair<TKey, TValue>(key, value));
+				if (_Entries.Count > _MaxSize)
+				{
+					while (_Entries.Count > _Size)
+					{
+						_Entries.Remove(_Order.Last.Value.Key);
+						_Order.RemoveLast();
+					}
+				}
+
+				return true;
+			});
+		}
+
+		public void Clear()
+		{
+			Locked(() =>
+			{
+				_Entries.Clear();
+				_Order.Clear();
+				return true;
+			});
 		}
 	}
 

@@ -64,3 +64,27 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Orm.Transaction
 		void Commit();
 	}
 }
+
+namespace Zenlelio.WELVIREL.PiWeb.ORM
+{
+	public interface ITransactionFactory
+	{
+		Backend.Orm.Transaction.ITransaction BeginTransaction();
+	}
+}
+
+namespace Zenlelio.WELVIREL.PiWeb.Backend.Orm
+{
+	/// <summary>Begins the transactions of one connection.</summary>
+	public class ConnectionTransactionFactory : ORM.ITransactionFactory
+	{
+		private readonly IQdbDataContextConnection _Connection;
+
+		public ConnectionTransactionFactory(IQdbDataContextConnection connection)
+		{
+			_Connection = connection;
+		}
+
+		public Transaction.ITransaction BeginTransaction() => AutoTransaction.BeginTransaction(_Connection);
+	}
+}
