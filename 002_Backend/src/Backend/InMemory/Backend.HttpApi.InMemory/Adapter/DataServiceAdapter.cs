@@ -665,7 +665,7 @@ namespace Zenlelio.WELVIREL.PiWeb.HttpApi.InMemory.Adapter
 		{
 			var criteria = new InspectionPlanSearchCriteria()
 			{
-				RequestedPartAttributes = requestedCharacteristicAttributes?.FromRest(),
+				RequestedCharacteristicAttributes = requestedCharacteristicAttributes?.FromRest(),
 				WithHistory = withHistory,
 				Depth = depth ?? ushort.MaxValue,
 				StartPath = partPath.FromRest(),
@@ -686,7 +686,7 @@ namespace Zenlelio.WELVIREL.PiWeb.HttpApi.InMemory.Adapter
 		{
 			var criteria = new InspectionPlanSearchCriteria()
 			{
-				RequestedPartAttributes = requestedCharacteristicAttributes?.FromRest(),
+				RequestedCharacteristicAttributes = requestedCharacteristicAttributes?.FromRest(),
 				WithHistory = withHistory,
 				UuidRestriction = charUuids,
 				RestrictToEntity = RestrictToEntityType.Characteristics,
@@ -707,7 +707,7 @@ namespace Zenlelio.WELVIREL.PiWeb.HttpApi.InMemory.Adapter
 		{
 			var criteria = new InspectionPlanSearchCriteria()
 			{
-				RequestedPartAttributes = requestedCharacteristicAttributes?.FromRest(),
+				RequestedCharacteristicAttributes = requestedCharacteristicAttributes?.FromRest(),
 				WithHistory = withHistory,
 				UuidRestriction = new[] { charUuid },
 				RestrictToEntity = RestrictToEntityType.Characteristics,

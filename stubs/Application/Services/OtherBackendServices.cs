@@ -1,0 +1,154 @@
+// Stand-in for the server's configuration, security, admin and raw data backends and the settings service; their own issues make them work, until then they refuse plainly.
+using System;
+using System.Collections.Generic;
+using log4net;
+using Zenlelio.WELVIREL.PiWeb.Backend.Application.Logging;
+using Zenlelio.WELVIREL.PiWeb.Backend.Application.Security;
+using Zenlelio.WELVIREL.PiWeb.Backend.Domain.RawData;
+using Zenlelio.WELVIREL.PiWeb.Backend.Orm;
+using DomainConfiguration = Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.Configuration.Configuration;
+
+namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices
+{
+	internal static class NotYet
+	{
+		public static NotSupportedException Supported(string what) => new NotSupportedException(what + " is not supported by the in-memory stand-in yet.");
+	}
+}
+
+namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService
+{
+	/// <summary>The settings the alarm rules read.</summary>
+	public interface ISettingsService
+	{ }
+
+	public interface ISettingsServiceFactory
+	{
+		ISettingsService Create(SecurityContext securityContext);
+	}
+
+	/// <summary>Settings stored as raw data, read through a raw data client.</summary>
+	public class RawDataSettingsService : ISettingsService
+	{
+		public RawDataSettingsService(global::RawDataService.Rest.IInternalRawDataServiceRestClient rawDataService)
+		{
+			RawDataService = rawDataService ?? throw new ArgumentNullException(nameof(rawDataService));
+		}
+
+		public global::RawDataService.Rest.IInternalRawDataServiceRestClient RawDataService { get; }
+	}
+}
+
+namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.ConfigurationService
+{
+	public class ConfigurationService
+	{
+		public ConfigurationService(IQdbDataContextConnection connection, SecurityContext securityContext, ILog log, Timing timing, DataService.DataService dataService)
+		{ }
+
+		public void Initialize(DomainConfiguration configuration, IEnumerable<Domain.Data.Catalogs.Catalog> catalogs) => throw NotYet.Supported("Initializing a database");
+		public string ReadUserSetting(string name) => throw NotYet.Supported("User settings");
+		public void WriteUserSetting(string name, string value) => throw NotYet.Supported("User settings");
+	}
+}
+
+namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.SecurityService
+{
+	using QdbSecurityService;
+
+	public class SecurityService
+	{
+		public SecurityService(IQdbDataContextConnection connection, SecurityContext securityContext, ILog log, Timing timing, IAuditLog auditLog)
+		{ }
+
+		private static Exception Refused() => NotYet.Supported("The security service");
+		public ServiceInformation ServiceInformation() => throw Refused();
+		public User[] GetUsers() => throw Refused();
+		public void UpdateUsers(UpdateUsers update) => throw Refused();
+		public void ChangeUserPassword(ChangeUserPassword change) => throw Refused();
+		public Authority[] GetAuthorities() => throw Refused();
+		public void UpdateAuthorities(UpdateAuthorities update) => throw Refused();
+		public void ChangeUserName(ChangeUserName change) => throw Refused();
+		public void ChangeAuthorityName(ChangeAuthorityName change) => throw Refused();
+		public Acl[] GetAcls() => throw Refused();
+		public Acl GetAcl(GetAcl acl) => throw Refused();
+		public CatalogueAcl[] GetCatalogueAcls() => throw Refused();
+		public CatalogueAcl GetCatalogueAcl(GetCatalogueAcl acl) => throw Refused();
+		public ConfigurationAcl GetConfigurationAcl(GetConfigurationAcl acl) => throw Refused();
+		public void UpdateAcls(UpdateAclChanges update) => throw Refused();
+	}
+}
+
+namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.AdminService
+{
+	public class AdminService
+	{
+		public AdminService(IQdbDataContextConnection connection, SecurityContext securityContext, ILog log, Timing timing)
+		{ }
+
+		public QdbAdminService.UsageInformation GetUsageStatistics() => throw NotYet.Supported("Usage statistics");
+	}
+}
+
+namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.RawDataService
+{
+	public class ServiceInformation
+	{
+		public string Version { get; set; }
+	}
+
+	public class RawDataListParameters
+	{
+		public RawDataTargetEntity[] Targets { get; set; } = new RawDataTargetEntity[0];
+		public static RawDataListParameters FromRest(Api.RawDataService.Rest.RawDataListParameters parameters) => new RawDataListParameters { Targets = HttpApi.Rest.RawDataMappingExtensions.FromRest(parameters.Targets) };
+	}
+
+	public class RawDataSelector
+	{
+		public RawDataSelector(int key, RawDataTargetEntity target)
+		{
+			Key = key;
+			Target = target;
+		}
+
+		public int Key { get; }
+		public RawDataTargetEntity Target { get; }
+		public static RawDataSelector FromRest(Api.RawDataService.Rest.RawDataSelector selector) => new RawDataSelector(selector.Key, HttpApi.Rest.RawDataMappingExtensions.FromRest(selector.Target));
+	}
+
+	public class RawDataFetchParameters
+	{
+		public RawDataSelector[] RawDataSelector { get; set; } = new RawDataSelector[0];
+	}
+
+	public class RawDataUpdateParameters
+	{
+		public RawData RawData { get; set; }
+	}
+
+	public class RawDataService
+	{
+		public RawDataService(IQdbDataContextConnection connection, SecurityContext securityContext, Infrastructure.Thumbnails.WindowsShellThumbnailBuilder thumbnailBuilder, ILog log, Timing timing)
+		{ }
+
+		private static Exception Refused() => NotYet.Supported("Raw data");
+		public ServiceInformation ServiceInformation() => throw Refused();
+		public Api.Common.Data.InterfaceVersionRange InterfaceInformation() => throw Refused();
+		public IEnumerable<RawDataInformation> RawDataList(RawDataListParameters parameters, string filter) => throw Refused();
+		public IEnumerable<RawDataInformation> RawDataList(RawDataEntity entity, string filter) => throw Refused();
+		public IEnumerable<RawData> RawDataFetch(RawDataFetchParameters parameters) => throw Refused();
+		public byte[] RawDataThumbnail(RawDataSelector selector) => throw Refused();
+		public void RawDataUpdate(RawDataUpdateParameters parameters) => throw Refused();
+		public void RawDataDelete(RawDataTargetEntity target, int? key) => throw Refused();
+	}
+}
+
+namespace Zenlelio.WELVIREL.PiWeb.Backend.Infrastructure.Thumbnails
+{
+	/// <summary>Makes thumbnails of raw data.</summary>
+	public class WindowsShellThumbnailBuilder
+	{
+		public WindowsShellThumbnailBuilder(IQdbDataContextConnection connection)
+		{ }
+	}
+}
