@@ -80,6 +80,12 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService
 
 	public enum Operation { Equal, NotEqual, LessThan, LessThanOrEquals, GreaterThan, GreaterThanOrEquals, Like }
 
+	public static class OperationMappingExtensions
+	{
+		/// <summary>The REST operation; a like with the user's wildcards is a like (its value needs the database wildcards).</summary>
+		public static Operation FromRest(this RestApi.Operation operation) => operation == RestApi.Operation.IsLikeWithWildcards ? Operation.Like : (Operation)(int)operation;
+	}
+
 	/// <summary>Compares attribute values as the database does: numbers and dates by value, text ordinally without case; a missing value comes first.</summary>
 	public static class AttributeValueComparer
 	{
@@ -569,12 +575,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService.Me
 				case RestApi.GenericSearchNot not: return new GenericSearchNot(FromRest(not.Condition));
 				case RestApi.GenericSearchAttributeCondition c:
 					var like = c.Operation == RestApi.Operation.IsLikeWithWildcards;
-					return new GenericSearchAttributeCondition
-					{
-						Attribute = c.Attribute,
-						Operation = like ? Operation.Like : (Operation)(int)c.Operation,
-						Value = like ? c.Value?.Replace('*', '%').Replace('?', '_') : c.Value
-					};
+					return new GenericSearchAttributeCondition { Attribute = c.Attribute, Operation = c.Operation.FromRest(), Value = like ? c.Value?.Replace('*', '%').Replace('?', '_') : c.Value };
 				default: throw new NotSupportedException(condition.GetType().Name);
 			}
 		}
