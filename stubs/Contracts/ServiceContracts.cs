@@ -101,6 +101,12 @@ namespace NotificationService
 
 namespace DataService.Rest
 {
+	/// <summary>An attribute filter operation that needs no value; <see cref="None"/> when the condition compares with a value.</summary>
+	public enum SpecialOperation
+	{
+		None
+	}
+
 	/// <summary>The data service client of the server's own programs: the public client plus versioning information.</summary>
 	public interface IInternalDataServiceRestClient : RestApi.IDataServiceRestClientBase<InternalDataServiceFeatureMatrix>
 	{

@@ -116,7 +116,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Tests
 		[InlineData("subject in ['RULES', 'none']", "rules")]
 		[InlineData("subject > 'rul' and subject < 'rum'", "rules")]
 		[InlineData("not (priority <= High) or created < '2000-01-01T00:00:00Z'", "rules,old")]
-		[InlineData("priority >= Medium and created >= '2000-01-01T00:00:00Z'", "rules")]
+		[InlineData("priority >= Normal and created >= '2000-01-01T00:00:00Z'", "rules")]
 		[InlineData("type != 'Test' or false", "")]
 		public void FilterSelectsTheStoredRows(string filter, string expected)
 		{

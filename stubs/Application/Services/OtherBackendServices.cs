@@ -100,7 +100,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.RawDataService
 	public class RawDataListParameters
 	{
 		public RawDataTargetEntity[] Targets { get; set; } = new RawDataTargetEntity[0];
-		public static RawDataListParameters FromRest(Api.RawDataService.Rest.RawDataListParameters parameters) => new RawDataListParameters { Targets = HttpApi.Rest.RawDataMappingExtensions.FromRest(parameters.Targets) };
+		public static RawDataListParameters FromRest(Api.RawDataService.Rest.RawDataListParameters parameters) => new RawDataListParameters { Targets = global::Zenlelio.WELVIREL.PiWeb.HttpApi.Rest.RawDataMappingExtensions.FromRest(parameters.Targets) };
 	}
 
 	public class RawDataSelector
@@ -113,7 +113,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.RawDataService
 
 		public int Key { get; }
 		public RawDataTargetEntity Target { get; }
-		public static RawDataSelector FromRest(Api.RawDataService.Rest.RawDataSelector selector) => new RawDataSelector(selector.Key, HttpApi.Rest.RawDataMappingExtensions.FromRest(selector.Target));
+		public static RawDataSelector FromRest(Api.RawDataService.Rest.RawDataSelector selector) => new RawDataSelector(selector.Key, global::Zenlelio.WELVIREL.PiWeb.HttpApi.Rest.RawDataMappingExtensions.FromRest(selector.Target));
 	}
 
 	public class RawDataFetchParameters

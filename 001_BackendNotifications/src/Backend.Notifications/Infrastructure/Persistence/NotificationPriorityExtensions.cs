@@ -12,7 +12,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.Persisten
             {
                 { AlarmService.Priority.Critical, NotificationPriority.Critical },
                 { AlarmService.Priority.High, NotificationPriority.High },
-                { AlarmService.Priority.Medium, NotificationPriority.Medium },
+                { AlarmService.Priority.Normal, NotificationPriority.Medium },
                 { AlarmService.Priority.Low, NotificationPriority.Low }
             });
 
