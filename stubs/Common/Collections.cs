@@ -25,6 +25,20 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections
 
 		public static List<T> GetRange<T>(this IEnumerable<T> source, int index, int count) => source.Skip(index).Take(count).ToList();
 
+		public static bool SequenceEqual<T>(this IEnumerable<T> first, IEnumerable<T> second, Func<T, T, bool> equals)
+		{
+			var left = first.ToList();
+			var right = second.ToList();
+			return left.Count == right.Count && left.Zip(right, equals).All(equal => equal);
+		}
+
+		public static bool DictionaryEquals<TKey, TValue>(this IDictionary<TKey, TValue> first, IDictionary<TKey, TValue> second, IEqualityComparer<TValue> valueComparer)
+		{
+			if (first == null || second == null)
+				return first == null && second == null;
+			return first.Count == second.Count && first.All(entry => second.TryGetValue(entry.Key, out var value) && valueComparer.Equals(entry.Value, value));
+		}
+
 		public static void Deconstruct<TKey, TValue>(this KeyValuePair<TKey, TValue> pair, out TKey key, out TValue value)
 		{
 			key = pair.Key;

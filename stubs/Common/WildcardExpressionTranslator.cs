@@ -1,5 +1,7 @@
-// Stand-in for the platform's wildcard translation (FilterConditions): user interface wildcards to database wildcards.
+// Stand-in for the platform's filter condition helpers (FilterConditions): wildcard translation, filter texts.
+using System.Linq;
 using System.Text;
+using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 
 namespace Zenlelio.WELVIREL.PiWeb.FilterConditions
 {
@@ -27,6 +29,23 @@ namespace Zenlelio.WELVIREL.PiWeb.FilterConditions
 			foreach (var character in expression ?? "")
 				result.Append(character == _AnyText ? _TargetAnyText : character == _AnyCharacter ? _TargetAnyCharacter : character);
 			return result.ToString();
+		}
+	}
+
+	public static class GenericFilterConditionBuilder
+	{
+		/// <summary>The filter as text, e.g. "4 GreaterThan '2020-01-01' AND 5 Equal 'x'".</summary>
+		public static string GenericConditionToString(GenericSearchCondition condition)
+		{
+			switch (condition)
+			{
+				case GenericSearchAnd and:
+					return string.Join(" AND ", and.Conditions.Select(GenericConditionToString));
+				case GenericSearchAttributeCondition attribute:
+					return $"{attribute.Attribute} {attribute.Operation} '{attribute.Value}'";
+				default:
+					return "";
+			}
 		}
 	}
 }

@@ -16,7 +16,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data
 	public static class WellKnownKeys
 	{
 		public const ushort MeasuredValue = 1;
-		public const ushort MeasurementTime = 4;
+		public const ushort MeasuringTime = 4;
 	}
 }
 
@@ -69,6 +69,14 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.Attributes
 	{
 		Attribute[] Attributes { get; }
 		Attribute GetAttribute(ushort key);
+	}
+
+	public static class AttributeItemExtensions
+	{
+		public static string GetAttributeValue(this IAttributeItem item, ushort key) => item.GetAttribute(key)?.Value;
+
+		public static int? GetIntAttributeValue(this IAttributeItem item, ushort key)
+			=> int.TryParse(item.GetAttributeValue(key), NumberStyles.Integer, CultureInfo.InvariantCulture, out var value) ? value : (int?)null;
 	}
 
 	public abstract class AttributeItem : IAttributeItem
@@ -203,7 +211,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.Measurements
 		public DateTime LastModified { get; set; }
 
 		/// <summary>The measurement time (attribute 4).</summary>
-		public DateTime? Time => DateTime.TryParse(GetAttributeValue(WellKnownKeys.MeasurementTime), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var time) ? time : (DateTime?)null;
+		public DateTime? Time => DateTime.TryParse(GetAttributeValue(WellKnownKeys.MeasuringTime), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var time) ? time : (DateTime?)null;
 
 		public DateTime TimeOrCreationDate => Time ?? Created;
 	}
@@ -271,6 +279,22 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.Catalogs
 
 		public short Key { get; set; }
 		public CatalogEntry Clone() => CopyItem<CatalogEntry>();
+	}
+}
+
+namespace Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.Catalogs
+{
+	/// <summary>Catalogs by uuid, with their entries by key.</summary>
+	public class CatalogCollection
+	{
+		private readonly Dictionary<Guid, Catalog> _Catalogs;
+
+		public CatalogCollection(IEnumerable<Catalog> catalogs)
+		{
+			_Catalogs = catalogs.ToDictionary(c => c.Uuid);
+		}
+
+		public CatalogEntry this[Guid catalogUuid, short entryKey] => _Catalogs.TryGetValue(catalogUuid, out var catalog) ? catalog.CatalogEntries.FirstOrDefault(e => e.Key == entryKey) : null;
 	}
 }
 

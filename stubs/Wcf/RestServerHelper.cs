@@ -123,3 +123,41 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.HttpApi.Wcf
 		}
 	}
 }
+
+namespace Zenlelio.WELVIREL.PiWeb.Backend.HttpApi.Wcf
+{
+	/// <summary>Reads the headers of the current request.</summary>
+	public interface IRequestHeaderService
+	{
+		System.Globalization.CultureInfo GetRequestCulture();
+	}
+
+	/// <summary>The request's culture is the first culture of its Accept-Language header that exists, else the invariant culture.</summary>
+	public class RequestHeaderService : IRequestHeaderService
+	{
+		private readonly HttpRequestMessageProperty _Request;
+
+		public RequestHeaderService(HttpRequestMessageProperty request)
+		{
+			_Request = request;
+		}
+
+		public System.Globalization.CultureInfo GetRequestCulture()
+		{
+			var languages = (_Request?.Headers[HttpRequestHeader.AcceptLanguage] ?? "").Split(',')
+				.Select(l => l.Split(';')[0].Trim())
+				.Where(l => l.Length > 0 && l != "*");
+			foreach (var language in languages)
+			{
+				try
+				{
+					return System.Globalization.CultureInfo.GetCultureInfo(language);
+				}
+				catch (System.Globalization.CultureNotFoundException)
+				{ }
+			}
+
+			return System.Globalization.CultureInfo.InvariantCulture;
+		}
+	}
+}

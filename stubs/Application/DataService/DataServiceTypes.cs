@@ -18,6 +18,12 @@ using RestApi = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 
 namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService
 {
+	/// <summary>Creates the data backend that serves a user.</summary>
+	public interface IDataServiceFactory
+	{
+		IDataServiceBackend Create(string userName);
+	}
+
 	public partial class ServiceInformation
 	{
 		public string Version { get; set; }

@@ -12,7 +12,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService
 {
 	/// <summary>The settings the alarm rules read.</summary>
 	public interface ISettingsService
-	{ }
+	{
+		Zenlelio.WELVIREL.PiWeb.Metrology.Configuration.ToleranceLimitsConfiguration GetToleranceLimitsConfiguration();
+	}
 
 	public interface ISettingsServiceFactory
 	{
@@ -28,6 +30,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService
 		}
 
 		public global::RawDataService.Rest.IInternalRawDataServiceRestClient RawDataService { get; }
+
+		public Zenlelio.WELVIREL.PiWeb.Metrology.Configuration.ToleranceLimitsConfiguration GetToleranceLimitsConfiguration() => throw new NotSupportedException();
 	}
 }
 

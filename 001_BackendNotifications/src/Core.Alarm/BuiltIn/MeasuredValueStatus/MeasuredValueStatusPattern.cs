@@ -4,7 +4,6 @@ using System;
 using Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.Data;
 using Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.Measurements;
 using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Common.PatternScanner;
-using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Utilities;
 using static System.String;
 
 #endregion

@@ -8,7 +8,6 @@ using Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.Data;
 using Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.Measurements;
 using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Common.PatternScanner;
 using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Notification;
-using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Utilities;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using static System.FormattableString;
 using static System.String;
@@ -45,7 +44,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Measu
 
          var characteristicTextInformation = _Characteristic.GetCharacteristicTextInformation();
          var subject = ResourceHelper.Format<MeasuredValueStatusPatternNotificationBuilder>(_AlarmRule.Language,
-                                                                                            notableValuePolicy == AlarmService.NotableValuePolicy.Error ? "Subject_RedRange" : "Subject_YellowRange",
+                                                                                            notableValuePolicy == AlarmService.NotableValuePolicy.AgainstRedRange ? "Subject_RedRange" : "Subject_YellowRange",
                                                                                             characteristicTextInformation.CharacteristicName);
 
          var minTimeRaw = patternMeasurements.Min(m => m.TimeOrCreationDate);
@@ -66,7 +65,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Measu
             textBuilder.AppendLine();
 
             textBuilder.Append(ResourceHelper.Format<MeasuredValueStatusPatternNotificationBuilder>(_AlarmRule.Language,
-                                                                                                    notableValuePolicy == AlarmService.NotableValuePolicy.Error
+                                                                                                    notableValuePolicy == AlarmService.NotableValuePolicy.AgainstRedRange
                                                                                                        ? "ConditionText_RedRange_SingleMeasurement"
                                                                                                        : "ConditionText_YellowRange_SingleMeasurement"));
          }
@@ -96,7 +95,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Measu
             textBuilder.AppendLine();
 
             textBuilder.Append(ResourceHelper.Format<MeasuredValueStatusPatternNotificationBuilder>(_AlarmRule.Language,
-                                                                                                    notableValuePolicy == AlarmService.NotableValuePolicy.Error
+                                                                                                    notableValuePolicy == AlarmService.NotableValuePolicy.AgainstRedRange
                                                                                                        ? "ConditionText_RedRange"
                                                                                                        : "ConditionText_YellowRange"));
          }

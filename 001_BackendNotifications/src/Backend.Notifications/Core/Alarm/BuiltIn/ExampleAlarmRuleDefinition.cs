@@ -115,7 +115,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn
             Dictionary<string, object> configurationDictionary = AvailableAlarmRuleSettings.Entries.Values.ToDictionary(
                 e => e.Name( CultureInfo.InvariantCulture ), e => alarmRule.GetPropertyConfigurationValue<object>( e.Id, e.DefaultValue.Value ) );
 
-            var inspectionPlanPart = inspectionPlanService.GetParts( alarmRule.PartUuid ).FirstOrDefault();
+            var inspectionPlanPart = inspectionPlanService.GetParts( new[] { alarmRule.PartUuid } ).FirstOrDefault();
 
             var notificationProperties = new[] {new NotificationProperty( "PiWeb.General.Language", alarmRule.Language.Name )};
 
@@ -128,7 +128,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn
                 AlarmRuleUuid = alarmRule.Uuid, Type = "Example", Source = "Example", Priority = AlarmService.Priority.Low, Created = now, SyncTimestamp = now
             };
 
-            notificationService.CreateNotifications( notification );
+            notificationService.CreateNotifications( new[] { notification } );
         }
 
         private static string FormatValue( object value )

@@ -48,7 +48,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Trend
 						CommonPropertyDefinitions.CharacteristicFilterPropertyDefinition,
 						CommonPropertyDefinitions.MeasurementFilterPropertyDefinition,
 						CommonPropertyDefinitions.CreateMinNumberOfMeasurementsPropertyDefinition(
-							defaultValue: 6, min: 6)
+							defaultValue: 6, propertyMinimum: 6)
 					}.ToImmutableDictionary(e => e.Id)
 				};
 

@@ -12,6 +12,7 @@ using Zenlelio.WELVIREL.PiWeb.Metrology.ValueStatus;
 
 namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.MeasurementStatus
 {
+	using MeasuredValueStatus = Metrology.ValueStatus.MeasuredValueStatus;
 	internal class MeasurementStatus
 	{
 		private MeasurementStatus( DataMeasurement measurement, IEnumerable<Guid> notableValueCharacteristicUuids, int totalCharacteristicsCount, int measuredCharacteristicsCount )
@@ -71,12 +72,12 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Measu
 
 		private static bool IsNotableValue( double value, IAttributeItem characteristic, AlarmService.NotableValuePolicy policy, ToleranceLimitsConfiguration toleranceLimitsConfiguration, CatalogCollection catalogs )
 		{
-			if( policy == AlarmService.NotableValuePolicy.ToleranceLimits || policy == AlarmService.NotableValuePolicy.ToleranceLimitsAndControlLimits )
+			if( policy == AlarmService.NotableValuePolicy.AgainstRedRange || policy == AlarmService.NotableValuePolicy.AgainstYellowRange )
 			{
 				var valueStatusProvider = GetValueStatusProvider( characteristic, toleranceLimitsConfiguration, catalogs );
 				var measurementValueStatus = valueStatusProvider.GetStatus( value );
 
-				if( policy == AlarmService.NotableValuePolicy.ToleranceLimits )
+				if( policy == AlarmService.NotableValuePolicy.AgainstRedRange )
 				{
 					return measurementValueStatus == MeasuredValueStatus.OutsideTheTolerance;
 				}

@@ -20,9 +20,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Measu
 
 		public static MeasurementStatusAlarmRuleConfiguration Create( IAlarmRule alarmRule )
 		{
-			var notableValuePolicyName = alarmRule.GetPropertyConfigurationValue( "PiWeb.Config.Measurement.NotableValuePolicy", nameof(AlarmService.NotableValuePolicy.ToleranceLimits) );
+			var notableValuePolicyName = alarmRule.GetPropertyConfigurationValue( "PiWeb.Config.Measurement.NotableValuePolicy", nameof(AlarmService.NotableValuePolicy.AgainstRedRange) );
 			var thresholdTypeName = alarmRule.GetPropertyConfigurationValue( "PiWeb.Config.Measurement.ThresholdType", default(AlarmService.ThresholdType).ToString() );
-			var priorityName = alarmRule.GetPropertyConfigurationValue( "PiWeb.Config.NotificationPriority", nameof(AlarmService.Priority.Medium) );
+			var priorityName = alarmRule.GetPropertyConfigurationValue( "PiWeb.Config.NotificationPriority", nameof(AlarmService.Priority.Normal) );
 			var characteristicNameFilter = alarmRule.GetPropertyConfigurationValue( "PiWeb.Config.Filter.CharacteristicName", string.Empty );
 			var measurementFilterConditions = alarmRule.GetPropertyConfigurationValue( "PiWeb.Config.Filter.Measurement", AttributeFilterConditions.Empty );
 			var characteristicFilterConditions = alarmRule.GetPropertyConfigurationValue( "PiWeb.Config.Filter.Characteristic", AttributeFilterConditions.Empty );
@@ -30,7 +30,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Measu
 			var notableValuePolicy = EnumParser<AlarmService.NotableValuePolicy>.Parse( notableValuePolicyName );
 			var thresholdType = EnumParser<AlarmService.ThresholdType>.Parse( thresholdTypeName );
 			var priority = EnumParser<AlarmService.Priority>.Parse( priorityName );
-			var threshold = thresholdType == AlarmService.ThresholdType.Absolute
+			var threshold = thresholdType == AlarmService.ThresholdType.AbsoluteCount
 				                ? alarmRule.GetPropertyConfigurationValue( "PiWeb.Config.Measurement.AbsoluteThreshold", 1 )
 				                : alarmRule.GetPropertyConfigurationValue( "PiWeb.Config.Measurement.RelativeThreshold", 10 );
 

@@ -20,8 +20,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Measu
 
 		public static MeasuredValueStatusAlarmRuleConfiguration Create(IAlarmRule alarmRule)
 		{
-			var notableValuePolicyConfigString = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.Measurement.NotableValuePolicy", AlarmService.NotableValuePolicy.RedRange.ToString());
-			var priorityConfigString = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.NotificationPriority", AlarmService.Priority.Default.ToString());
+			var notableValuePolicyConfigString = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.Measurement.NotableValuePolicy", AlarmService.NotableValuePolicy.AgainstRedRange.ToString());
+			var priorityConfigString = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.NotificationPriority", AlarmService.Priority.Normal.ToString());
 			var characteristicNameFilter = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.Filter.CharacteristicName", string.Empty);
 			var measurementFilterConditions = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.Filter.Measurement", AttributeFilterConditions.Empty);
 			var characteristicFilterConditions = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.Filter.Characteristic", AttributeFilterConditions.Empty);

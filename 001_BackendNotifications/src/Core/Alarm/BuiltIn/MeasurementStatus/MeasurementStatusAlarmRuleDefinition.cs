@@ -67,7 +67,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Measu
 		public override void Process(IBusinessEvent businessEvent,
 		                             IAlarmRule alarmRule,
 		                             IConfigurationService configurationService,
-		                             Application.AppServices.DataService.ISettingsService settingsService,
+		                             Backend.Application.AppServices.DataService.ISettingsService settingsService,
 		                             IInspectionPlanService inspectionPlanService,
 		                             IMeasurementService measurementService,
 		                             INotificationService notificationService)
@@ -115,7 +115,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Measu
 		private static MeasurementStatusContext CreateContext(IBusinessEvent businessEvent,
 		                                                      IAlarmRule alarmRule,
 		                                                      IConfigurationService configurationService,
-		                                                      Application.AppServices.DataService.ISettingsService settingsService,
+		                                                      Backend.Application.AppServices.DataService.ISettingsService settingsService,
 		                                                      IInspectionPlanService inspectionPlanService)
 		{
 			var context = new MeasurementStatusContext
@@ -169,7 +169,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Measu
 			{
 				case AlarmService.ThresholdType.RelativeToMeasured: return status.NotableValuesToMeasuredCharacteristics >= configuration.Threshold;
 				case AlarmService.ThresholdType.RelativeToAll: return status.NotableValuesToAllCharacteristics >= configuration.Threshold;
-				case AlarmService.ThresholdType.Absolute: return status.NotableValueCharacteristicUuids.Count >= configuration.Threshold;
+				case AlarmService.ThresholdType.AbsoluteCount: return status.NotableValueCharacteristicUuids.Count >= configuration.Threshold;
 				default: return false;
 			}
 		}
@@ -187,14 +187,14 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Measu
 				case AlarmService.ThresholdType.RelativeToAll:
 					properties.Add(new NotificationProperty("PiWeb.Config.Measurement.RelativeThreshold", context.Configuration.Threshold));
 					break;
-				case AlarmService.ThresholdType.Absolute:
+				case AlarmService.ThresholdType.AbsoluteCount:
 					properties.Add(new NotificationProperty("PiWeb.Config.Measurement.AbsoluteThreshold", context.Configuration.Threshold));
 					break;
 			}
 
 			var created = DateTimeOffset.UtcNow;
 			var culture = context.AlarmRule.Language;
-			var subject = context.Configuration.NotableValuePolicy == AlarmService.NotableValuePolicy.RedRange
+			var subject = context.Configuration.NotableValuePolicy == AlarmService.NotableValuePolicy.AgainstRedRange
 				              ? ResourceHelper.Format<MeasurementStatusAlarmRuleDefinition>(culture, "Subject_RedRange", context.PartPath.DisplayName)
 				              : ResourceHelper.Format<MeasurementStatusAlarmRuleDefinition>(culture, "Subject_YellowRange", context.PartPath.DisplayName);
 
@@ -202,7 +202,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Measu
 			var messageBuilder = new StringBuilder();
 			switch(context.Configuration.ThresholdType)
 			{
-				case AlarmService.ThresholdType.Absolute:
+				case AlarmService.ThresholdType.AbsoluteCount:
 					AddMessageForAbsoluteThreshold(messageBuilder, culture, status, context);
 					break;
 				case AlarmService.ThresholdType.RelativeToMeasured:
@@ -239,7 +239,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Measu
 			                                                                                      status.Measurement.TimeOrCreationDate.ToLocalTime().ToString("d", DateTimeFormatInfo.GetInstance(culture)),
 			                                                                                      context.PartPath));
 			messageBuilder.AppendLine();
-			if(context.Configuration.NotableValuePolicy == AlarmService.NotableValuePolicy.RedRange)
+			if(context.Configuration.NotableValuePolicy == AlarmService.NotableValuePolicy.AgainstRedRange)
 			{
 				messageBuilder.AppendLine(ResourceHelper.Format<MeasurementStatusAlarmRuleDefinition>(culture,
 				                                                                                      "ConditionText_AbsoluteThreshold_RedRange",
@@ -266,7 +266,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Measu
 			                                                                                      status.Measurement.TimeOrCreationDate.ToLocalTime().ToString("d", DateTimeFormatInfo.GetInstance(culture)),
 			                                                                                      context.PartPath));
 			messageBuilder.AppendLine();
-			if(context.Configuration.NotableValuePolicy == AlarmService.NotableValuePolicy.RedRange)
+			if(context.Configuration.NotableValuePolicy == AlarmService.NotableValuePolicy.AgainstRedRange)
 			{
 				messageBuilder.AppendLine(ResourceHelper.Format<MeasurementStatusAlarmRuleDefinition>(culture,
 				                                                                                      "ConditionText_RelativeToMeasuredThreshold_RedRange",
@@ -298,7 +298,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Measu
 			                                                                                      context.PartPath));
 
 			messageBuilder.AppendLine();
-			if(context.Configuration.NotableValuePolicy == AlarmService.NotableValuePolicy.RedRange)
+			if(context.Configuration.NotableValuePolicy == AlarmService.NotableValuePolicy.AgainstRedRange)
 			{
 				messageBuilder.AppendLine(ResourceHelper.Format<MeasurementStatusAlarmRuleDefinition>(culture,
 				                                                                                      "ConditionText_RelativeToAllThreshold_RedRange",

@@ -29,7 +29,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Commo
 			{
 				throw new ArgumentNullException("alarmRule");
 			}
-			string value = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.NotificationPriority", AlarmService.Priority.Medium.ToString());
+			string value = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.NotificationPriority", AlarmService.Priority.Normal.ToString());
 			string characteristicNameFilter = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.Filter.CharacteristicName", string.Empty);
 			AttributeFilterConditions measurementFilterConditions = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.Filter.Measurement", AttributeFilterConditions.Empty);
 			AttributeFilterConditions characteristicFilterConditions = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.Filter.Characteristic", AttributeFilterConditions.Empty);

@@ -15,7 +15,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Commo
 
 		#region static methods
 
-		public static bool TryGetMeasuredValue(DataMeasurement measurement, Guid characteristicUuid, out double measuredValue)
+		public static bool TryGetMeasuredValue(this DataMeasurement measurement, Guid characteristicUuid, out double measuredValue)
 		{
 			var characteristic = measurement.Characteristics.FirstOrDefault(c => c.Uuid == characteristicUuid);
 			if (characteristic == null)
@@ -32,7 +32,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Commo
 			return true;
 		}
 
-		public static bool HaveEqualTime(DataMeasurement left, DataMeasurement right)
+		public static bool HaveEqualTime(this DataMeasurement left, DataMeasurement right)
 		{
 			if (left == null)
 			{
@@ -56,7 +56,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Commo
 			return leftTime.GetValueOrDefault() == rightTime.GetValueOrDefault();
 		}
 
-		public static bool HasLaterTime(DataMeasurement left, DataMeasurement right)
+		public static bool HasLaterTime(this DataMeasurement left, DataMeasurement right)
 		{
 			if (left == null)
 			{

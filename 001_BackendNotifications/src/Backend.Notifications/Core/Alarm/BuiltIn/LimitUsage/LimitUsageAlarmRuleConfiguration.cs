@@ -29,7 +29,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Limit
 		public static LimitUsageAlarmRuleConfiguration Create(IAlarmRule alarmRule)
 		{
 			var defaultLimit = default(global::Common.WellKnownToleranceLimits);
-			var defaultAlarmPriority = AlarmService.Priority.Warning;
+			var defaultAlarmPriority = AlarmService.Priority.Normal;
 			const int defaultMaxLimitUsage = 100;
 
 			var rawLimitValue = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.Measurement.Limit", defaultLimit.ToString());

@@ -166,7 +166,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Measu
 
 			internal Context(AlarmService.NotableValuePolicy policy)
 			{
-				if (policy != AlarmService.NotableValuePolicy.Warning && policy != AlarmService.NotableValuePolicy.Error)
+				if (policy != AlarmService.NotableValuePolicy.AgainstYellowRange && policy != AlarmService.NotableValuePolicy.AgainstRedRange)
 					throw new InvalidOperationException($"Unsupported notable value policy: {policy}");
 
 				NotableValuePolicy = policy;

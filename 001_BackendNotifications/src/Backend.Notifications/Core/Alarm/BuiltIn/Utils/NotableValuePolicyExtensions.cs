@@ -20,11 +20,26 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn
 
             switch( notableValuePolicy )
             {
-                case NotableValuePolicy.Red:
+                case NotableValuePolicy.AgainstRedRange:
                     return toleranceLimitsConfiguration.RedRangeLimit;
 
-                case NotableValuePolicy.Yellow:
+                case NotableValuePolicy.AgainstYellowRange:
                     return toleranceLimitsConfiguration.YellowRangeLimit;
+
+                default:
+                    throw new ArgumentOutOfRangeException( nameof( notableValuePolicy ), notableValuePolicy, null );
+            }
+        }
+
+        public static bool IsNotable( this Metrology.ValueStatus.MeasuredValueStatus status, NotableValuePolicy notableValuePolicy )
+        {
+            switch( notableValuePolicy )
+            {
+                case NotableValuePolicy.AgainstRedRange:
+                    return status == Metrology.ValueStatus.MeasuredValueStatus.OutsideTheTolerance;
+
+                case NotableValuePolicy.AgainstYellowRange:
+                    return status is Metrology.ValueStatus.MeasuredValueStatus.OutsideTheTolerance or Metrology.ValueStatus.MeasuredValueStatus.OutsideTheControlLimit;
 
                 default:
                     throw new ArgumentOutOfRangeException( nameof( notableValuePolicy ), notableValuePolicy, null );

@@ -62,7 +62,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Application.Alarm
 
         public IEnumerable<AlarmRule> GetActiveAlarmRules(Guid? partId, BusinessEventType type)
         {
-            return GetAlarmRules().Where(sub => sub.Status == AlarmStatus.Active && sub.Rule != null && (!partId.HasValue || sub.PartUuid == partId.Value));
+            return GetAlarmRules().Where(sub => sub.Status == AlarmRuleStatus.Active && sub.Rule != null && (!partId.HasValue || sub.PartUuid == partId.Value));
         }
 
         /// <see cref="IAlarmRuleService.GetAlarmRuleInfos"/>

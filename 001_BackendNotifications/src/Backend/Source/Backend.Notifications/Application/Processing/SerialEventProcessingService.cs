@@ -39,7 +39,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Application.Processing
         {
             return _AlarmRuleRepository
                 .GetAlarmRuleInfos()
-                .Where(d => d.Status == AlarmStatus.Active && (!partId.HasValue || d.PartUuid == partId.Value))
+                .Where(d => d.Status == AlarmRuleStatus.Active && (!partId.HasValue || d.PartUuid == partId.Value))
                 .Select(ToAlarmRule)
                 .Where(s => s.Rule != null);
         }

@@ -70,7 +70,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Oscil
             {
                 AlarmRuleUuid = _AlarmRule.Uuid,
                 Type = "Oscillation",
-                Source = ResourceHelper.Get<OscillationAlarmRuleDefinition>(nameof(OscillationAlarmRuleDefinition.Name), _AlarmRule.Language),
+                Source = ResourceHelper.Get<OscillationAlarmRuleDefinition>("Name", _AlarmRule.Language),
                 Priority = _Configuration.Priority,
                 Created = now,
                 SyncTimestamp = now,

@@ -8,6 +8,8 @@ using Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService.Measur
 using Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.Data;
 using Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.Measurements;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Measurements;
+using Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data;
+using Attribute = Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.WellKnownKeys;
 using DataServiceMeasurementSearchCriteria = Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService.Measurements.MeasurementSearchCriteria;
 
 namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.Services
@@ -125,7 +127,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.Services
 			{
 				searchConditions.Add( dataServiceSearchCriteria.SearchCondition );
 			}
-			var operation = searchDirection == SearchDirection.Before ? Operation.LessThanOrEquals : Operation.GreaterThanOrEquals;
+			var operation = searchDirection == SearchDirection.Preceding ? Operation.LessThanOrEquals : Operation.GreaterThanOrEquals;
 			var formatedDate = referenceDate.ToString( "o", CultureInfo.InvariantCulture );
 			searchConditions.Add( new DataSearchAttributeCondition { Attribute = (ushort)Attribute.MeasuringTime, Operation = operation, Value = formatedDate } );
 			dataServiceSearchCriteria.SearchCondition = new DataSearchAnd(searchConditions.ToArray());
@@ -136,7 +138,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.Services
 
 			dataServiceSearchCriteria.LimitResult = (int)numberOfMeasurements;
 
-			var orderDirection = searchDirection == SearchDirection.Before ? OrderDirection.Descending : OrderDirection.Ascending;
+			var orderDirection = searchDirection == SearchDirection.Preceding ? OrderDirection.Descending : OrderDirection.Ascending;
 			dataServiceSearchCriteria.Order = new[]
 			{
 				new Order( (ushort)Attribute.MeasuringTime, orderDirection, Entity.MeasurementHistory )

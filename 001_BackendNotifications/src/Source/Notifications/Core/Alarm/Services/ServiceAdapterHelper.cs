@@ -7,7 +7,6 @@ using Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.Attributes;
 using Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.Paths;
 using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.Settings;
-using Attribute = Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.InspectionPlan.Attribute;
 
 namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.Services
 {

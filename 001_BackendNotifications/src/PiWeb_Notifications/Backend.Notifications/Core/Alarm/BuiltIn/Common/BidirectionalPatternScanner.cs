@@ -34,8 +34,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Commo
 			}
 
 			var iterationDirection = direction == ScanDirection.Left
-				? SearchDirection.Backward
-				: SearchDirection.Forward;
+				? SearchDirection.Preceding
+				: SearchDirection.Subsequent;
 
 			DateTime? previousReferenceTime = null;
 			bool isExhausted = false;
