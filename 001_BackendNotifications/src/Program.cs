@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 
 namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications
@@ -6,14 +7,15 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications
 	public static class Program
 	{
 		/// <summary>
-		/// Starts the notifications server at the address given as first argument (default http://127.0.0.1:8080/) and runs until stopped.
+		/// Starts the notifications server at the address given as first argument (default http://127.0.0.1:8080/) and runs until stopped;
+		/// the option --demo-alarm-rules offers the example alarm rule definition.
 		/// </summary>
 		public static int Main(string[] args)
 		{
-			var address = new Uri(args.Length > 0 ? args[0] : "http://127.0.0.1:8080/");
+			var address = new Uri(args.FirstOrDefault(a => !a.StartsWith("--")) ?? "http://127.0.0.1:8080/");
 
 			log4net.Config.BasicConfigurator.Configure();
-			using (var server = new Server(address))
+			using (var server = new Server(address, args.Contains("--demo-alarm-rules")))
 			{
 				server.Start();
 				Console.WriteLine($"Notifications server listening at {address}; press Ctrl+C to stop.");

@@ -40,7 +40,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.HttpApi.Wcf.Behaviors
 			var statusCode = error switch
 			{
 				UnauthorizedAccessException => HttpStatusCode.Unauthorized,
-				ArgumentException or FormatException or OverflowException => HttpStatusCode.BadRequest,
+				ArgumentException or FormatException or OverflowException or Newtonsoft.Json.JsonException => HttpStatusCode.BadRequest,
 				_ => HttpStatusCode.InternalServerError
 			};
 			fault = RestServerHelper.BuildErrorResponseMessage(new Error(error.Message), statusCode);

@@ -9,7 +9,7 @@ using Zenlelio.WELVIREL.PiWeb.Backend.Notifications;
 
 namespace Zenlelio.WELVIREL.PiWeb.Backend.Tests
 {
-	/// <summary>The server as its start joins it, on a free loopback port.</summary>
+	/// <summary>The server as its start joins it, on a free loopback port; the tests run the event processing themselves.</summary>
 	public sealed class ServerFixture : IDisposable
 	{
 		public ServerFixture()
@@ -19,7 +19,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Tests
 			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
 
-			Server = new Server(new Uri($"http://127.0.0.1:{port}/"));
+			Server = new Server(new Uri($"http://127.0.0.1:{port}/"), includeDemoAlarmRuleDefinition: true, processingInterval: TimeSpan.FromHours(1));
 			Server.Start();
 		}
 
