@@ -1,5 +1,9 @@
-// Stand-in for the PiWeb API's raw data service types and raw data filter conditions (API client library); the raw data issue fills them in.
+// Stand-in for the PiWeb API's raw data service types, raw data filter conditions and the filter tree with its formatter (API client library).
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Zenlelio.WELVIREL.PiWeb.Api.Common.Data.FilterString.Tree;
 
 namespace Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest
 {
@@ -10,6 +14,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest
 
 	public enum RawDataEntity { Part, Characteristic, Measurement, Value }
 
+	/// <summary>What raw data belongs to: a part, characteristic or measurement by its uuid, a value by "measurement uuid|characteristic uuid".</summary>
 	public class RawDataTargetEntity
 	{
 		public RawDataTargetEntity()
@@ -29,6 +34,12 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest
 	{
 		public RawDataTargetEntity Target { get; set; }
 		public int Key { get; set; }
+		public string FileName { get; set; }
+		public string MimeType { get; set; }
+		public int Size { get; set; }
+		public Guid MD5 { get; set; }
+		public DateTime Created { get; set; }
+		public DateTime LastModified { get; set; }
 	}
 
 	public class RawData : RawDataInformation
@@ -50,23 +61,108 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest
 
 namespace Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Filter.Conditions
 {
+	/// <summary>The fields of raw data information a filter compares.</summary>
+	public enum RawDataField { Key, FileName, MimeType, Size, MD5, Created, LastModified }
+
+	public enum FilterOperation { Equal, NotEqual, LessThan, LessThanOrEqual, GreaterThan, GreaterThanOrEqual }
+
 	/// <summary>A filter over raw data information; each kind of condition builds its filter tree.</summary>
 	public abstract class FilterCondition
 	{
-		public abstract Common.Data.FilterString.Tree.FilterTree BuildFilterTree();
+		public abstract FilterTree BuildFilterTree();
+	}
+
+	/// <summary>Compares a field with a value: numbers and dates by value, text without case.</summary>
+	public sealed class FieldCondition : FilterCondition
+	{
+		private static readonly string[] Operators = { "eq", "ne", "lt", "le", "gt", "ge" };
+
+		public FieldCondition(RawDataField field, FilterOperation operation, object value)
+		{
+			Field = field;
+			Operation = operation;
+			Value = value;
+		}
+
+		public RawDataField Field { get; }
+		public FilterOperation Operation { get; }
+		public object Value { get; }
+
+		public override FilterTree BuildFilterTree()
+		{
+			var value = Value is DateTime time ? time.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture) : Convert.ToString(Value, CultureInfo.InvariantCulture);
+			return new FilterTree(Operators[(int)Operation], new FilterTree(Field.ToString()), FilterTree.Text(value));
+		}
+	}
+
+	/// <summary>Conditions joined by 'and' or 'or'.</summary>
+	public sealed class LogicalCondition : FilterCondition
+	{
+		private LogicalCondition(string name, FilterCondition[] conditions)
+		{
+			Name = name;
+			Conditions = conditions;
+		}
+
+		public string Name { get; }
+		public IReadOnlyList<FilterCondition> Conditions { get; }
+
+		public static LogicalCondition And(params FilterCondition[] conditions) => new LogicalCondition("and", conditions);
+		public static LogicalCondition Or(params FilterCondition[] conditions) => new LogicalCondition("or", conditions);
+
+		public override FilterTree BuildFilterTree() => new FilterTree(Name, Conditions.Select(c => c.BuildFilterTree()).ToArray());
+	}
+
+	public sealed class NotCondition : FilterCondition
+	{
+		public NotCondition(FilterCondition condition)
+		{
+			Condition = condition;
+		}
+
+		public FilterCondition Condition { get; }
+
+		public override FilterTree BuildFilterTree() => new FilterTree("not", Condition.BuildFilterTree());
 	}
 }
 
 namespace Zenlelio.WELVIREL.PiWeb.Api.Common.Data.FilterString.Tree
 {
+	/// <summary>A node of a filter: an operation or field name with its arguments, or a text value.</summary>
 	public sealed class FilterTree
-	{ }
+	{
+		public FilterTree(string name, params FilterTree[] arguments)
+		{
+			Name = name;
+			Arguments = arguments;
+		}
+
+		private FilterTree(string value)
+		{
+			Value = value;
+			Arguments = new FilterTree[0];
+		}
+
+		public string Name { get; }
+		public string Value { get; }
+		public IReadOnlyList<FilterTree> Arguments { get; }
+
+		public static FilterTree Text(string value) => new FilterTree(value ?? "");
+	}
 }
 
 namespace Zenlelio.WELVIREL.PiWeb.Api.Common.Data.FilterString.Formatter
 {
+	using Tree;
+
+	/// <summary>Writes a filter tree as text: <c>name</c>, <c>name(argument,…)</c>, or a value in single quotes (a quote doubled inside).</summary>
 	public class FilterTreeFormatter
 	{
-		public string FormatString(Tree.FilterTree tree) => throw new NotSupportedException("Raw data filters are not supported by the in-memory stand-in yet.");
+		public string FormatString(FilterTree tree)
+		{
+			if (tree.Name == null)
+				return "'" + tree.Value.Replace("'", "''") + "'";
+			return tree.Arguments.Count == 0 ? tree.Name : tree.Name + "(" + string.Join(",", tree.Arguments.Select(FormatString)) + ")";
+		}
 	}
 }
