@@ -2,7 +2,9 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
+using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Backend.Orm;
 using Attribute = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Attribute;
 
@@ -11,7 +13,7 @@ namespace Zenlelio.WELVIREL.PiWeb.HttpApi.InMemory.Example;
 
 /// <summary>
 /// Opens the database file given on the command line, writes a part, two characteristics and a few measurements with values
-/// through the data service client, reads them back and prints them.
+/// through the data service client, reads them back and prints them; then uploads a text file as raw data of the part and lists the part's raw data.
 /// </summary>
 public static class Program
 {
@@ -77,6 +79,12 @@ public static class Program
             var values = measurement.Characteristics.Select(c => $"{characteristics.Single(x => x.Uuid == c.Uuid).Path.Name} = {c.Value.Attributes.Single(a => a.Key == MeasuredValue).Value}");
             Console.WriteLine($"  Measurement at {time}: {string.Join(", ", values)}");
         }
+
+        var rawDataClient = database.RawDataServiceRest;
+        var partTarget = new RawDataTargetEntity(RawDataEntity.Part, part.Uuid.ToString());
+        rawDataClient.CreateRawData(new RawDataInformation { Target = partTarget, FileName = "notes.txt", MimeType = "text/plain" }, Encoding.UTF8.GetBytes("Measured on machine 3.")).Wait();
+        foreach (var information in rawDataClient.ListRawData(new[] { partTarget }).Result)
+            Console.WriteLine($"  Raw data {information.Key}: {information.FileName} ({information.MimeType}, {information.Size} bytes, MD5 {information.MD5})");
 
         return 0;
     }

@@ -145,11 +145,11 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.RawDataService
 
 		private RawData Find(RawDataTargetEntity target, int key) => _Entries.FirstOrDefault(e => e.Key == key && Same(e.Information.Target, target));
 
-		private static RawData Copy(RawData entry, bool withData) => new RawData(new RawDataInformation
+		private static RawDataInformation Copy(RawDataInformation information) => new RawDataInformation
 		{
-			Target = entry.Information.Target, Key = entry.Key, FileName = entry.Information.FileName, MimeType = entry.Information.MimeType,
-			Size = entry.Information.Size, MD5 = entry.Information.MD5, Created = entry.Information.Created, LastModified = entry.Information.LastModified
-		}, withData ? (byte[])entry.Data.Clone() : null);
+			Target = information.Target, Key = information.Key, FileName = information.FileName, MimeType = information.MimeType,
+			Size = information.Size, MD5 = information.MD5, Created = information.Created, LastModified = information.LastModified
+		};
 
 		public ServiceInformation ServiceInformation() => new ServiceInformation { Version = "1.0" };
 
@@ -161,7 +161,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.RawDataService
 			var matches = RawDataFilter.Parse(filter);
 			return Locked(() => _Entries.Where(e => parameters.Targets.Any(t => Same(t, e.Information.Target)))
 				.OrderBy(e => Array.FindIndex(parameters.Targets, t => Same(t, e.Information.Target))).ThenBy(e => e.Key)
-				.Select(e => Copy(e, false).Information).Where(matches).ToArray());
+				.Select(e => Copy(e.Information)).Where(matches).ToArray());
 		}
 
 		/// <summary>The entries of every target of the entity.</summary>
@@ -169,12 +169,12 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.RawDataService
 		{
 			var matches = RawDataFilter.Parse(filter);
 			return Locked(() => _Entries.Where(e => e.Information.Target.Entity == entity).OrderBy(e => e.Information.Target.Uuid.ToUpperInvariant(), StringComparer.Ordinal).ThenBy(e => e.Key)
-				.Select(e => Copy(e, false).Information).Where(matches).ToArray());
+				.Select(e => Copy(e.Information)).Where(matches).ToArray());
 		}
 
 		/// <summary>The entries the selectors name, in their order; unknown ones are left out.</summary>
 		public IEnumerable<RawData> RawDataFetch(RawDataFetchParameters parameters) =>
-			Locked(() => parameters.RawDataSelector.Select(s => Find(s.Target, s.Key)).Where(e => e != null).Select(e => Copy(e, true)).ToArray());
+			Locked(() => parameters.RawDataSelector.Select(s => Find(s.Target, s.Key)).Where(e => e != null).Select(e => new RawData(Copy(e.Information), (byte[])e.Data.Clone())).ToArray());
 
 		/// <summary>The thumbnail of an entry; null for an unknown entry, or where the builder makes none.</summary>
 		public byte[] RawDataThumbnail(RawDataSelector selector)
@@ -191,7 +191,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.RawDataService
 			var existing = rawData.Key < 0 ? null : Find(target, rawData.Key)
 				?? throw new InvalidOperationException($"Raw data with key {rawData.Key} of the {target.Entity} '{target.Uuid}' doesn't exist!");
 			var key = existing?.Key ?? _Entries.Where(e => Same(e.Information.Target, target)).Select(e => e.Key).DefaultIfEmpty(0).Max() + 1;
-			var data = (byte[])(rawData.Data ?? new byte[0]).Clone();
+			var data = (byte[])rawData.Data.Clone();
 			var now = DateTime.UtcNow;
 			using var md5 = MD5.Create();
 			_Entries.Remove(existing);
