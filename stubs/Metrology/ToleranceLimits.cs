@@ -43,7 +43,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Metrology.Configuration
 	/// </summary>
 	public class ToleranceLimitsConfiguration
 	{
-		public const ushort NominalValue = 2101, LowerToleranceLimit = 2110, UpperToleranceLimit = 2111, LowerControlLimit = 8012, UpperControlLimit = 8013;
+		internal const ushort NominalValue = 2101, LowerToleranceLimit = 2110, UpperToleranceLimit = 2111, LowerControlLimit = 8012, UpperControlLimit = 8013;
 
 		public WellKnownToleranceLimits RedRangeLimit { get; set; } = WellKnownToleranceLimits.MinMax;
 

@@ -77,52 +77,52 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Filter.Conditions
 	{
 		private static readonly string[] Operators = { "eq", "ne", "lt", "le", "gt", "ge" };
 
+		private readonly RawDataField _Field;
+		private readonly FilterOperation _Operation;
+		private readonly object _Value;
+
 		public FieldCondition(RawDataField field, FilterOperation operation, object value)
 		{
-			Field = field;
-			Operation = operation;
-			Value = value;
+			_Field = field;
+			_Operation = operation;
+			_Value = value;
 		}
-
-		public RawDataField Field { get; }
-		public FilterOperation Operation { get; }
-		public object Value { get; }
 
 		public override FilterTree BuildFilterTree()
 		{
-			var value = Value is DateTime time ? time.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture) : Convert.ToString(Value, CultureInfo.InvariantCulture);
-			return new FilterTree(Operators[(int)Operation], new FilterTree(Field.ToString()), FilterTree.Text(value));
+			var value = _Value is DateTime time ? time.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture) : Convert.ToString(_Value, CultureInfo.InvariantCulture);
+			return new FilterTree(Operators[(int)_Operation], new FilterTree(_Field.ToString()), FilterTree.Text(value));
 		}
 	}
 
 	/// <summary>Conditions joined by 'and' or 'or'.</summary>
 	public sealed class LogicalCondition : FilterCondition
 	{
+		private readonly string _Name;
+		private readonly FilterCondition[] _Conditions;
+
 		private LogicalCondition(string name, FilterCondition[] conditions)
 		{
-			Name = name;
-			Conditions = conditions;
+			_Name = name;
+			_Conditions = conditions;
 		}
-
-		public string Name { get; }
-		public IReadOnlyList<FilterCondition> Conditions { get; }
 
 		public static LogicalCondition And(params FilterCondition[] conditions) => new LogicalCondition("and", conditions);
 		public static LogicalCondition Or(params FilterCondition[] conditions) => new LogicalCondition("or", conditions);
 
-		public override FilterTree BuildFilterTree() => new FilterTree(Name, Conditions.Select(c => c.BuildFilterTree()).ToArray());
+		public override FilterTree BuildFilterTree() => new FilterTree(_Name, _Conditions.Select(c => c.BuildFilterTree()).ToArray());
 	}
 
 	public sealed class NotCondition : FilterCondition
 	{
+		private readonly FilterCondition _Condition;
+
 		public NotCondition(FilterCondition condition)
 		{
-			Condition = condition;
+			_Condition = condition;
 		}
 
-		public FilterCondition Condition { get; }
-
-		public override FilterTree BuildFilterTree() => new FilterTree("not", Condition.BuildFilterTree());
+		public override FilterTree BuildFilterTree() => new FilterTree("not", _Condition.BuildFilterTree());
 	}
 }
 

@@ -314,7 +314,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Infrastructure.Thumbnails
 	/// </summary>
 	public class WindowsShellThumbnailBuilder
 	{
-		public const int MaximumSize = 256;
+		private const int MaximumSize = 256;
 		private static readonly byte[] PngSignature = { 137, 80, 78, 71, 13, 10, 26, 10 };
 
 		public WindowsShellThumbnailBuilder(IQdbDataContextConnection connection)
