@@ -35,6 +35,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Host
 		}
 
 		public string UserName { get; } = "";
+
+		/// <summary>The host checks no password.</summary>
+		public bool Authenticate(Orm.IQdbDataContextConnection connection) => true;
 	}
 
 	/// <summary>Creates the service object of one request. (Mono's WCF releases no service instance, so nothing is disposed after the request.)</summary>

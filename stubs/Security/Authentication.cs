@@ -63,6 +63,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.Security
 			}
 
 			public string UserName { get; }
+
+			public bool Authenticate(IQdbDataContextConnection connection) => true;
 		}
 	}
 }

@@ -2,6 +2,7 @@
 using System;
 using Zenlelio.WELVIREL.PiWeb.Backend.Application.Security.Authentication;
 using Zenlelio.WELVIREL.PiWeb.Backend.Orm;
+using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 
 namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.Security
 {
@@ -63,6 +64,13 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.Security
 
 		public string UserName => Authenticator.UserName ?? "";
 
+		/// <summary>Refuses the call when the authenticator does not accept the credentials for the database.</summary>
+		public void Authenticate(IQdbDataContextConnection connection)
+		{
+			if (!Authenticator.Authenticate(connection))
+				throw new UnauthorizedAccessException(ResourceHelper.Format<SecurityContext>("InvalidUserNamePassword"));
+		}
+
 		public SecurityState SecurityState => AdminOverride == StaticAdminOverride.True
 			? SecurityState.Administrator
 			: string.IsNullOrEmpty(UserName) ? SecurityState.Unauthenticated : SecurityState.Authenticated;
@@ -74,6 +82,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.Security.Authentication
 	public interface IAuthenticator
 	{
 		string UserName { get; }
+
+		/// <summary>Whether the credentials hold for the database.</summary>
+		bool Authenticate(IQdbDataContextConnection connection);
 	}
 
 	public interface IAuthenticationSettings
@@ -92,7 +103,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.Security.Authentication
 
 		public DatabaseSettings DatabaseSettings { get; }
 
-		public SecurityMode SecurityMode => SecurityMode.Database;
+		public SecurityMode SecurityMode => DatabaseSettings.SecurityMode;
 
 		public SecurityState SecurityState => SecurityState.Authenticated;
 	}

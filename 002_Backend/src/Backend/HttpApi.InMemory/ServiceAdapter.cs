@@ -41,6 +41,7 @@ public class ServiceAdapter
 
         try
         {
+            createdConnection.SecurityContext.Authenticate(createdConnection.Connection);
             return function(createdConnection.Connection, createdConnection.SecurityContext, timing);
         }
         catch (Exception exception)
@@ -58,6 +59,7 @@ public class ServiceAdapter
 
         try
         {
+            createdConnection.SecurityContext.Authenticate(createdConnection.Connection);
             function(createdConnection.Connection, createdConnection.SecurityContext, timing);
         }
         catch (Exception exception)

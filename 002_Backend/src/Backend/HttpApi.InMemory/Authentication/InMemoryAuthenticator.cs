@@ -57,4 +57,7 @@ public class InMemoryAuthenticator : IAuthenticator
 
 
     public string? UserName => _Credentials?.UserName;
+
+
+    public bool Authenticate(IQdbDataContextConnection connection) => _SecurityMode == SecurityMode.Disabled || (_Credentials != null && MatchBasicCredentials(_Credentials, connection));
 }
