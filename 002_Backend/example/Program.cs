@@ -11,7 +11,7 @@ namespace Zenlelio.WELVIREL.PiWeb.HttpApi.InMemory.Example;
 
 /// <summary>
 /// Opens the database file given on the command line, writes a part, two characteristics and a few measurements with values
-/// through the data service client, reads them back and prints them.
+/// through the data service client, reads them back and prints them; then writes one user setting and reads it back.
 /// </summary>
 public static class Program
 {
@@ -77,6 +77,9 @@ public static class Program
             var values = measurement.Characteristics.Select(c => $"{characteristics.Single(x => x.Uuid == c.Uuid).Path.Name} = {c.Value.Attributes.Single(a => a.Key == MeasuredValue).Value}");
             Console.WriteLine($"  Measurement at {time}: {string.Join(", ", values)}");
         }
+
+        database.ConfigurationService.WriteUserSetting("Example.LastPart", partPath.ToString());
+        Console.WriteLine($"User setting Example.LastPart = {database.ConfigurationService.ReadUserSetting("Example.LastPart")}");
 
         return 0;
     }

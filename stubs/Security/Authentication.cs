@@ -1,4 +1,4 @@
-// Stand-in for the server's user look-up, credentials and authenticated security contexts; the security issue makes users and sign-in real.
+// Stand-in for the server's user look-up, credentials and authenticated security contexts.
 using System;
 using System.Collections.Generic;
 using System.Linq;
