@@ -13,7 +13,8 @@ namespace Zenlelio.WELVIREL.PiWeb.HttpApi.InMemory.Example;
 
 /// <summary>
 /// Opens the database file given on the command line, writes a part, two characteristics and a few measurements with values
-/// through the data service client, reads them back and prints them; then uploads a text file as raw data of the part and lists the part's raw data.
+/// through the data service client, reads them back and prints them; then uploads a text file as raw data of the part and lists the part's raw data,
+/// and writes one user setting and reads it back.
 /// </summary>
 public static class Program
 {
@@ -85,6 +86,9 @@ public static class Program
         rawDataClient.CreateRawData(new RawDataInformation { Target = partTarget, FileName = "notes.txt", MimeType = "text/plain" }, Encoding.UTF8.GetBytes("Measured on machine 3.")).Wait();
         foreach (var information in rawDataClient.ListRawData(new[] { partTarget }).Result)
             Console.WriteLine($"  Raw data {information.Key}: {information.FileName} ({information.MimeType}, {information.Size} bytes, MD5 {information.MD5})");
+
+        database.ConfigurationService.WriteUserSetting("Example.LastPart", partPath.ToString());
+        Console.WriteLine($"User setting Example.LastPart = {database.ConfigurationService.ReadUserSetting("Example.LastPart")}");
 
         return 0;
     }
