@@ -9,6 +9,7 @@ using Zenlelio.WELVIREL.PiWeb.Backend.Application.Logging;
 using Zenlelio.WELVIREL.PiWeb.Backend.Application.Security;
 using Zenlelio.WELVIREL.PiWeb.Backend.Application.Security.Authentication;
 using Zenlelio.WELVIREL.PiWeb.Backend.Host;
+using Zenlelio.WELVIREL.PiWeb.Backend.HttpApi.Wcf;
 using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Application;
 using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Application.Alarm;
 using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Application.Notifications;
@@ -16,6 +17,7 @@ using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Application.Processing;
 using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.Services;
 using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.Persistence;
 using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.WebServices;
+using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.WebServices.Alarm;
 using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.WebServices.Notification;
 using Zenlelio.WELVIREL.PiWeb.Backend.Orm;
 using Zenlelio.WELVIREL.PiWeb.Extensions.AlarmRuleDefinitionPackaging.Application;
@@ -70,6 +72,13 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications
 				var repository = new NotificationRepository(connection);
 				var service = new AuthorizedNotificationService(connection, repository, CreateSecurityContext(connection, request));
 				return new NotificationServiceRest(service, new ResponseBuilder(), Timing.MeasureFunction($"{request?.Method} NotificationServiceRest", Log));
+			});
+			Host(typeof(AlarmServiceRest), typeof(IAlarmServiceRest), "AlarmServiceRest/", request =>
+			{
+				var connection = Connection.CreateConnection("AlarmService");
+				var alarmRuleService = new CurrentUserAlarmRuleService(CreateSecurityContext(connection, request), new AlarmRuleRepository(connection), _AlarmRuleDefinitionService);
+				return new AlarmServiceRest(_AlarmRuleDefinitionService, alarmRuleService, new RequestHeaderService(request), new ResponseBuilder(),
+					Timing.MeasureFunction($"{request?.Method} AlarmServiceRest", Log));
 			});
 			Host(typeof(DataServiceEndpoint), typeof(IDataServiceEndpoint), "DataServiceRest/", request =>
 			{

@@ -328,6 +328,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.WebServic
 
         public Message GetAlarmRulesByPart(string partUuid)
         {
+            if (partUuid == null) return GetAlarmRules(); // WCF routes "rules" here too, without the part uuid
             return ExceptionLogger.Execute
             (
                 _Timing, () =>
