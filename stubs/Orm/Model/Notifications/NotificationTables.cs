@@ -35,7 +35,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Orm.Model.Notifications.Mapping
 
 	public enum NotificationPriority { Critical, High, Medium, Low }
 
-	public enum NotificationDataType { Guid, Numeric, DateTime, Boolean, String }
+	public enum NotificationDataType { Guid, Numeric, DateTime, Boolean, String, Integer }
 
 	public class Notification
 	{

@@ -14,6 +14,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.Persisten
               {
                   { NotificationPropertyDataType.Guid, NotificationDataType.Guid },
                   { NotificationPropertyDataType.Numeric, NotificationDataType.Numeric },
+                  { NotificationPropertyDataType.Integer, NotificationDataType.Integer },
                   { NotificationPropertyDataType.DateTime, NotificationDataType.DateTime },
                   { NotificationPropertyDataType.Boolean, NotificationDataType.Boolean },
                   { NotificationPropertyDataType.String, NotificationDataType.String }
