@@ -45,6 +45,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Host
 
 	public static class RestServiceHosting
 	{
+		private static readonly object OpenLock = new object();
+
 		private sealed class RawContentTypeMapper : WebContentTypeMapper
 		{
 			public override WebContentFormat GetMessageFormatForContentType(string contentType) => WebContentFormat.Raw;
@@ -148,7 +150,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Host
 			}
 
 			host.Description.Behaviors.Add(new PerRequestBehavior(factory));
-			host.Open();
+			lock (OpenLock) // Mono's table of HTTP listeners is not safe for hosts that open at the same time
+				host.Open();
 			return host;
 		}
 	}
