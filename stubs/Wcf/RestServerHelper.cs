@@ -21,7 +21,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.HttpApi.Wcf
 	{
 		public static readonly JsonSerializerSettings SerializerSettings = new JsonSerializerSettings
 		{
-			ContractResolver = new CamelCasePropertyNamesContractResolver(),
+			ContractResolver = new DefaultContractResolver { NamingStrategy = new CamelCaseNamingStrategy { ProcessDictionaryKeys = false } },
 			Converters = { new VersionConverter() },
 			DateParseHandling = DateParseHandling.None
 		};
