@@ -21,7 +21,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.HttpApi.Wcf
 	{
 		public static readonly JsonSerializerSettings SerializerSettings = new JsonSerializerSettings
 		{
-			ContractResolver = new CamelCasePropertyNamesContractResolver(),
+			ContractResolver = new DefaultContractResolver { NamingStrategy = new CamelCaseNamingStrategy() }, // camel case names, dictionary keys as they are
 			Converters = { new VersionConverter() },
 			DateParseHandling = DateParseHandling.None
 		};

@@ -47,7 +47,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm
 				PackageId = new PackageId(_Package.PackageProperties.Name, _Package.PackageProperties.Version);
 				Properties = PackageIdHelper.ToDictionary(PackageUtils.GetId(_Package)).ToImmutableDictionary();
 			}
-			catch (PackagingException ex)
+			catch (Exception ex) when (ex is PackagingException || ex is Exceptions.AlarmRuleDefinitionServiceException)
 			{
 				messages.Add(new Logging.LogAdapter.CategoryLog.CategoryMessage(Logging.LogAdapter.CategoryLog.Severity.Error, "load", "Cannot read alarm rule: " + ex.Message));
 			}
@@ -142,7 +142,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm
 		/// </summary>
 		public string GetName(CultureInfo culture)
 		{
-			return LocalizationHelper.GetLocalString(_Package.AlarmRuleDefinitionProperties.Display, culture);
+			return LocalizationHelper.GetLocalString(_Package?.AlarmRuleDefinitionProperties.Display, culture);
 		}
 
 		/// <summary>
@@ -150,7 +150,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm
 		/// </summary>
 		public string GetDescription(CultureInfo culture)
 		{
-			return LocalizationHelper.GetLocalString(_Package.AlarmRuleDefinitionProperties.Description, culture);
+			return LocalizationHelper.GetLocalString(_Package?.AlarmRuleDefinitionProperties.Description, culture);
 		}
 
 		/// <summary>
@@ -158,7 +158,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm
 		/// </summary>
 		public string GetCategory(CultureInfo culture)
 		{
-			return LocalizationHelper.GetLocalString(_Package.AlarmRuleDefinitionProperties.Category, culture);
+			return LocalizationHelper.GetLocalString(_Package?.AlarmRuleDefinitionProperties.Category, culture);
 		}
 
 		/// <summary>
@@ -174,7 +174,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm
 		/// <summary>
 		/// Gets the properties of this alarm rule definition.
 		/// </summary>
-		public ImmutableDictionary<string, string> Properties { get; }
+		public ImmutableDictionary<string, string> Properties { get; } = ImmutableDictionary<string, string>.Empty;
 
 		/// <summary>
 		/// Gets the md5 hash of the package binaries.
