@@ -190,6 +190,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Tests
 			Assert.Equal(HttpStatusCode.NotFound, Send("bob", HttpMethod.Get, "rules/" + uuid));
 			Assert.Equal(HttpStatusCode.NotFound, Send("bob", HttpMethod.Put, "rules/" + uuid, Rule(uuid, "Taken", part)));
 			Assert.Equal(HttpStatusCode.NotFound, Send("bob", HttpMethod.Delete, "rules/" + uuid));
+			Assert.Equal(HttpStatusCode.InternalServerError, Send("bob", HttpMethod.Post, "rules", Rule(uuid, "Same uuid", part)));
 			Assert.Equal(HttpStatusCode.Unauthorized, Send(null, HttpMethod.Get, "rules"));
 			Assert.Equal("Private", (string)_Server.Get("alice", Path + "rules").Single()["name"]);
 		}

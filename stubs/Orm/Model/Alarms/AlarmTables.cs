@@ -1,5 +1,5 @@
 // Stand-in for the ORM model's alarm rule and alarm rule definition tables and rows; a change of the definitions raises
-// DatabaseSettings.AlarmRuleDefinitionVersion, as the database does.
+// DatabaseSettings.AlarmRuleDefinitionVersion, as the database does; an alarm rule's uuid is its key.
 using System;
 using System.Collections.Generic;
 using Zenlelio.WELVIREL.PiWeb.Backend.Orm.Model.Alarms.Mapping;
@@ -67,6 +67,13 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Orm.Model.Alarms.Tables
 		public Mapping.AlarmRule Select(Guid uuid, string userName) => SelectSingle(Condition.And(Condition.IsEqual(Uuid, uuid), Owner(userName)));
 
 		public IEnumerable<Mapping.AlarmRule> SelectByPart(Guid partUuid, string userName) => Select(Condition.And(Condition.IsEqual(PartUuid, partUuid), Owner(userName)));
+
+		/// <summary>Inserts the rule; a uuid that is stored already fails, as the table's key does in the database.</summary>
+		public new Mapping.AlarmRule Insert(Mapping.AlarmRule row)
+		{
+			lock (Database.SyncRoot)
+				return SelectSingle(Condition.IsEqual(Uuid, row.Uuid)) == null ? base.Insert(row) : throw new InvalidOperationException($"An alarm rule with the uuid '{row.Uuid}' exists already.");
+		}
 
 		public int Delete(Guid uuid) => Delete(Condition.IsEqual(Uuid, uuid));
 	}
