@@ -15,13 +15,6 @@ using Zenlelio.WELVIREL.PiWeb.Common.Strings;
 using Zenlelio.WELVIREL.PiWeb.ORM.Conditions;
 using DomainConfiguration = Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.Configuration.Configuration;
 
-namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices
-{
-	internal static class NotYet
-	{
-		public static NotSupportedException Supported(string what) => new NotSupportedException(what + " is not supported by the in-memory stand-in yet.");
-	}
-}
 
 namespace Zenlelio.WELVIREL.PiWeb.Backend.Orm
 {
