@@ -146,12 +146,11 @@ namespace Zenlelio.WELVIREL.PiWeb.ORM.Conditions
 
 		public static Condition UserNameStringMatch(TableColumn column, string userName, bool ignoreCase) => IsEqual(column, userName ?? "", ignoreCase);
 
-		/// <summary><paramref name="outerColumn"/> IN (SELECT <paramref name="innerColumn"/> FROM its table WHERE <paramref name="innerCondition"/>).</summary>
+		/// <summary><paramref name="outerColumn"/> IN (SELECT <paramref name="innerColumn"/> FROM its table WHERE <paramref name="innerCondition"/>); the inner select runs once per condition.</summary>
 		public static Condition Subselect(TableColumn outerColumn, TableColumn innerColumn, Condition innerCondition)
 		{
-			return new PredicateCondition(outerColumn, v => innerColumn.Table.StoredRows
-				.Where(innerCondition.Matches)
-				.Any(r => ValueComparer.Default.Equals(innerColumn.GetValue(r), v)));
+			var innerValues = new Lazy<HashSet<object>>(() => new HashSet<object>(innerColumn.Table.StoredRows.Where(innerCondition.Matches).Select(innerColumn.GetValue), ValueComparer.Default));
+			return new PredicateCondition(outerColumn, v => innerValues.Value.Contains(v));
 		}
 
 		public override bool Equals(object obj) => ReferenceEquals(this, obj);
