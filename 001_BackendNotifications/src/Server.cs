@@ -4,7 +4,6 @@ using System.ServiceModel.Channels;
 using System.ServiceModel.Web;
 using log4net;
 using Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService;
-using DataServiceBackend = Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService.DataService;
 using Zenlelio.WELVIREL.PiWeb.Backend.Application.Logging;
 using Zenlelio.WELVIREL.PiWeb.Backend.Application.Security;
 using Zenlelio.WELVIREL.PiWeb.Backend.Application.Security.Authentication;
@@ -23,6 +22,7 @@ using Zenlelio.WELVIREL.PiWeb.Backend.Orm;
 using Zenlelio.WELVIREL.PiWeb.Extensions.AlarmRuleDefinitionPackaging.Application;
 using Zenlelio.WELVIREL.PiWeb.Extensions.RuntimePool.Application;
 using Zenlelio.WELVIREL.PiWeb.HttpApi.InMemory;
+using DataServiceBackend = Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService.DataService;
 
 namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications
 {

@@ -23,9 +23,6 @@ namespace DataService.Soap
 
 	public class Attribute
 	{
-		public Attribute()
-		{ }
-
 		public Attribute(ushort key, string value)
 		{
 			Key = key;
@@ -101,9 +98,6 @@ namespace DataService.Soap
 
 	public class PathElement
 	{
-		public PathElement()
-		{ }
-
 		public PathElement(InspectionPlanEntity type, string value)
 		{
 			Type = type;

@@ -122,7 +122,6 @@ namespace DataService.Rest
 		}
 
 		public InterfaceVersionRange InterfaceVersionRange { get; }
-		public Version CurrentInterfaceVersion => InterfaceVersionRange?.SupportedVersions?.Max();
 	}
 
 	public class DataServiceFileConnectionFeatureMatrix : InternalDataServiceFeatureMatrix

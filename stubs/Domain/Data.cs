@@ -67,7 +67,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.Attributes
 
 	public interface IAttributeItem
 	{
-		Attribute[] Attributes { get; }
 		Attribute GetAttribute(ushort key);
 	}
 
@@ -269,9 +268,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.Catalogs
 
 	public class CatalogEntry : AttributeItem
 	{
-		public CatalogEntry()
-		{ }
-
 		public CatalogEntry(short key)
 		{
 			Key = key;
@@ -328,11 +324,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.Configuration
 
 		private readonly Dictionary<Entity, AbstractAttributeDefinition[]> _Definitions = Entities.ToDictionary(e => e, e => new AbstractAttributeDefinition[0]);
 
-		public AbstractAttributeDefinition[] PartAttributes { get => GetDefinitions(Entity.Part); set => SetDefinitions(Entity.Part, value); }
-		public AbstractAttributeDefinition[] CharacteristicAttributes { get => GetDefinitions(Entity.Characteristic); set => SetDefinitions(Entity.Characteristic, value); }
-		public AbstractAttributeDefinition[] MeasurementAttributes { get => GetDefinitions(Entity.Measurement); set => SetDefinitions(Entity.Measurement, value); }
-		public AbstractAttributeDefinition[] ValueAttributes { get => GetDefinitions(Entity.Value); set => SetDefinitions(Entity.Value, value); }
-		public AbstractAttributeDefinition[] CatalogAttributes { get => GetDefinitions(Entity.Catalog); set => SetDefinitions(Entity.Catalog, value); }
 		public IEnumerable<AbstractAttributeDefinition> AllAttributes => Entities.SelectMany(GetDefinitions);
 
 		public AbstractAttributeDefinition[] GetDefinitions(Entity entity) => _Definitions[entity == Entity.MeasurementHistory ? Entity.Measurement : entity];

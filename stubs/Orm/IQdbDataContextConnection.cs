@@ -1,4 +1,4 @@
-// Stand-in for the ORM's data context connection: a named view on one in-memory database.
+// Stand-in for the ORM's data context connection: a view on one in-memory database.
 using System;
 using Zenlelio.WELVIREL.PiWeb.Backend.Orm.Model;
 
@@ -13,14 +13,11 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Orm
 
 	public class QdbDataContextConnection : IQdbDataContextConnection
 	{
-		public QdbDataContextConnection(InMemoryDatabase database, string name)
+		public QdbDataContextConnection(InMemoryDatabase database)
 		{
 			Database = database ?? throw new ArgumentNullException(nameof(database));
-			Name = name;
 			Model = new QdbModel(database);
 		}
-
-		public string Name { get; }
 
 		public QdbModel Model { get; }
 

@@ -17,7 +17,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Orm
 
 		public IQdbDataContextConnection CreateConnection(string name)
 		{
-			return new QdbDataContextConnection(Database, name);
+			return new QdbDataContextConnection(Database);
 		}
 
 		public void Dispose()

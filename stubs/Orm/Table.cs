@@ -30,8 +30,6 @@ namespace Zenlelio.WELVIREL.PiWeb.ORM.Tables
 
 		internal void SetValue(object row, object value) => _Property.SetValue(row, value);
 
-		internal Type ValueType => _Property.PropertyType;
-
 		public override string ToString() => Table.Name + "." + Name;
 	}
 

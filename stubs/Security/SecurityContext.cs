@@ -48,15 +48,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.Security
 	{
 		public SecurityContext(DatabaseAuthenticationSettings authenticationSettings, DatabaseSettings databaseSettings, SecuritySnapshot snapshot, IAuthenticator authenticator, StaticAdminOverride adminOverride)
 		{
-			AuthenticationSettings = authenticationSettings ?? throw new ArgumentNullException(nameof(authenticationSettings));
-			Snapshot = snapshot;
 			Authenticator = authenticator ?? throw new ArgumentNullException(nameof(authenticator));
 			AdminOverride = adminOverride;
 		}
-
-		public DatabaseAuthenticationSettings AuthenticationSettings { get; }
-
-		public SecuritySnapshot Snapshot { get; }
 
 		public IAuthenticator Authenticator { get; }
 

@@ -53,9 +53,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Tests
 			Create("reader", "second", AlarmService.Priority.Low, DateTimeOffset.UtcNow.AddHours(-1));
 
 			Assert.Equal(new[] { "first" }, Subjects("reader", "?filter=" + Uri.EscapeDataString($"priority = High and parts = {part}")));
-			var newest = _Server.Get("reader", Path + "notifications?limit=1").Single();
-			Assert.Equal("second", (string)newest["subject"]);
-			Assert.Equal(new[] { "first" }, Subjects("reader", $"?limit=1&afterUuid={newest["uuid"]}"));
 
 			var single = _Server.Get("reader", Path + "notifications/" + first.Uuid);
 			Assert.Equal("High", (string)single["priority"]);

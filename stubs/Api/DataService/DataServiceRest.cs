@@ -10,10 +10,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 {
 	public class ServiceInformation
 	{
-		public string ServerName { get; set; }
 		public string Version { get; set; }
 		public bool SecurityEnabled { get; set; }
-		public string Edition { get; set; }
 		public int PartCount { get; set; }
 		public int CharacteristicCount { get; set; }
 		public int MeasurementCount { get; set; }
@@ -69,9 +67,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 
 	public class Attribute
 	{
-		public Attribute()
-		{ }
-
 		public Attribute(ushort key, string value)
 		{
 			Key = key;
@@ -101,9 +96,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 
 	public class PathElement
 	{
-		public PathElement()
-		{ }
-
 		public PathElement(InspectionPlanEntity type, string value)
 		{
 			Type = type;
@@ -131,7 +123,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 		public int Count => _Elements.Length;
 		public PathElement this[int index] => _Elements[index];
 		public string Name => Count == 0 ? "" : _Elements[Count - 1].Value;
-		public InspectionPlanEntity Type => Count == 0 ? InspectionPlanEntity.Part : _Elements[Count - 1].Type;
 		public PathInformation ParentPath => Count == 0 ? null : new PathInformation(_Elements.Take(Count - 1).ToArray());
 		public IEnumerator<PathElement> GetEnumerator() => ((IEnumerable<PathElement>)_Elements).GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -161,9 +152,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 
 	public class AttributeSelector
 	{
-		public AttributeSelector()
-		{ }
-
 		public AttributeSelector(AllAttributeSelection allAttributes)
 		{
 			AllAttributes = allAttributes;
@@ -220,9 +208,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 
 	public class Order
 	{
-		public Order()
-		{ }
-
 		public Order(ushort attribute, OrderDirection direction, Entity entity)
 		{
 			Attribute = attribute;
@@ -248,16 +233,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 		}
 
 		public GenericSearchCondition[] Conditions { get; }
-	}
-
-	public class GenericSearchNot : GenericSearchCondition
-	{
-		public GenericSearchNot(GenericSearchCondition condition)
-		{
-			Condition = condition;
-		}
-
-		public GenericSearchCondition Condition { get; }
 	}
 
 	public class GenericSearchAttributeCondition : GenericSearchCondition

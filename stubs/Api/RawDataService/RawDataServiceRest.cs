@@ -17,9 +17,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest
 	/// <summary>What raw data belongs to: a part, characteristic or measurement by its uuid, a value by "measurement uuid|characteristic uuid".</summary>
 	public class RawDataTargetEntity
 	{
-		public RawDataTargetEntity()
-		{ }
-
 		public RawDataTargetEntity(RawDataEntity entity, string uuid)
 		{
 			Entity = entity;
@@ -93,36 +90,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Filter.Conditions
 			var value = _Value is DateTime time ? time.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture) : Convert.ToString(_Value, CultureInfo.InvariantCulture);
 			return new FilterTree(Operators[(int)_Operation], new FilterTree(_Field.ToString()), FilterTree.Text(value));
 		}
-	}
-
-	/// <summary>Conditions joined by 'and' or 'or'.</summary>
-	public sealed class LogicalCondition : FilterCondition
-	{
-		private readonly string _Name;
-		private readonly FilterCondition[] _Conditions;
-
-		private LogicalCondition(string name, FilterCondition[] conditions)
-		{
-			_Name = name;
-			_Conditions = conditions;
-		}
-
-		public static LogicalCondition And(params FilterCondition[] conditions) => new LogicalCondition("and", conditions);
-		public static LogicalCondition Or(params FilterCondition[] conditions) => new LogicalCondition("or", conditions);
-
-		public override FilterTree BuildFilterTree() => new FilterTree(_Name, _Conditions.Select(c => c.BuildFilterTree()).ToArray());
-	}
-
-	public sealed class NotCondition : FilterCondition
-	{
-		private readonly FilterCondition _Condition;
-
-		public NotCondition(FilterCondition condition)
-		{
-			_Condition = condition;
-		}
-
-		public override FilterTree BuildFilterTree() => new FilterTree("not", _Condition.BuildFilterTree());
 	}
 }
 

@@ -90,7 +90,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService
 
 		public ServiceInformation ServiceInformation() => Read(store => new ServiceInformation
 		{
-			Version = "1.0", PartCount = store.PartCount, CharacteristicCount = store.Plan.Count - store.PartCount, MeasurementCount = store.Measurements.Count, ValueCount = store.ValueCount,
+			Version = "1.0", SecurityEnabled = DatabaseSettings.Load(_Connection).SecurityMode == SecurityMode.Database,
+			PartCount = store.PartCount, CharacteristicCount = store.Plan.Count - store.PartCount, MeasurementCount = store.Measurements.Count, ValueCount = store.ValueCount,
 			InspectionPlanTimestamp = store.InspectionPlanTimestamp, MeasurementTimestamp = store.MeasurementTimestamp, ConfigurationTimestamp = store.ConfigurationTimestamp, CatalogTimestamp = store.CatalogTimestamp
 		});
 
@@ -157,17 +158,10 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService
 			var status = new CatalogueUpdateStatus();
 			var catalogs = store.Catalogs;
 
-			Catalog Changed(Guid uuid)
-			{
-				var catalog = catalogs.GetValue(uuid) ?? throw new InvalidOperationException($"Catalog with uuid '{uuid}' doesn't exist!");
-				if (!status.InsertedCatalogs.Contains(uuid) && !status.UpdatedCatalogs.Contains(uuid))
-					status.UpdatedCatalogs.Add(uuid);
-				return catalog;
-			}
+			Catalog Changed(Guid uuid) => catalogs.GetValue(uuid) ?? throw new InvalidOperationException($"Catalog with uuid '{uuid}' doesn't exist!");
 
 			foreach (var delete in changes.DeleteCatalogue.OrEmpty())
-				if (catalogs.Remove(delete.Catalogue))
-					status.DeletedCatalogs.Add(delete.Catalogue);
+				catalogs.Remove(delete.Catalogue);
 			foreach (var remove in changes.RemoveFromCatalogue.OrEmpty())
 			{
 				var keys = remove.CatalogEntries.OrEmpty().Select(e => e.Key).ToList();
@@ -180,7 +174,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService
 				if (catalogs.ContainsKey(create.Catalog.Uuid))
 					throw new InvalidOperationException($"Catalog with uuid '{create.Catalog.Uuid}' exists already!");
 				catalogs[create.Catalog.Uuid] = new Catalog { Uuid = create.Catalog.Uuid, Name = create.Catalog.Name, ValidAttributes = (create.Attributes ?? create.Catalog.ValidAttributes).OrEmpty().ToArray() };
-				status.InsertedCatalogs.Add(create.Catalog.Uuid);
 			}
 
 			foreach (var update in changes.Update.OrEmpty())
@@ -593,6 +586,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService
 				if (deleteMeasurements)
 				{
 					Measurements.Remove(measurement.Uuid);
+					status.DeletedMeasurements.Add(new DeletedMeasurementReference(measurement.PartUuid, measurement.Uuid));
 					continue;
 				}
 
@@ -601,9 +595,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService
 				status.UpdatedMeasurements.Add(new MeasurementReference(measurement.PartUuid, measurement.Uuid));
 			}
 
-			if (deleteMeasurements)
-				foreach (var group in list.GroupBy(m => m.PartUuid))
-					status.DeletedMeasurements.Add(new DeletedMeasurementReference(group.Key, group.Select(m => m.Uuid).ToArray()));
 			if (list.Count > 0)
 				MeasurementTimestamp = DateTime.UtcNow;
 			return status;

@@ -39,7 +39,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService
 
 		public static RestApi.ServiceInformation ToRest(ServiceInformation information) => new RestApi.ServiceInformation
 		{
-			ServerName = "InMemory", Version = information.Version, Edition = "InMemory", SecurityEnabled = information.SecurityEnabled,
+			Version = information.Version, SecurityEnabled = information.SecurityEnabled,
 			PartCount = information.PartCount, CharacteristicCount = information.CharacteristicCount, MeasurementCount = information.MeasurementCount, ValueCount = information.ValueCount,
 			InspectionPlanTimestamp = information.InspectionPlanTimestamp, MeasurementTimestamp = information.MeasurementTimestamp,
 			ConfigurationTimestamp = information.ConfigurationTimestamp, CatalogTimestamp = information.CatalogTimestamp
@@ -216,9 +216,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService.Ca
 
 	public class CatalogueUpdateStatus
 	{
-		public IList<Guid> InsertedCatalogs { get; } = new List<Guid>();
-		public IList<Guid> UpdatedCatalogs { get; } = new List<Guid>();
-		public IList<Guid> DeletedCatalogs { get; } = new List<Guid>();
 	}
 }
 
@@ -405,17 +402,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService.Da
 		internal override bool Matches(IAttributeItem measurement) => Conditions.All(c => c == null || c.Matches(measurement));
 	}
 
-	public class DataSearchNot : DataSearchCondition
-	{
-		public DataSearchNot(DataSearchCondition condition)
-		{
-			Condition = condition;
-		}
-
-		public DataSearchCondition Condition { get; }
-		internal override bool Matches(IAttributeItem measurement) => !Condition.Matches(measurement);
-	}
-
 	public class DataSearchAttributeCondition : DataSearchCondition
 	{
 		public ushort Attribute { get; set; }
@@ -507,9 +493,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService.Me
 	/// <summary>New measurements without values.</summary>
 	public partial class MeasurementChanges
 	{
-		public MeasurementChanges()
-		{ }
-
 		public MeasurementChanges(params EmptyMeasurement[] insert)
 		{
 			Insert = insert;
@@ -534,17 +517,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService.Me
 		internal override bool Matches(IAttributeItem measurement) => Conditions.All(c => c == null || c.Matches(measurement));
 	}
 
-	public class MeasurementSearchNot : MeasurementSearchCondition
-	{
-		public MeasurementSearchNot(MeasurementSearchCondition condition)
-		{
-			Condition = condition;
-		}
-
-		public MeasurementSearchCondition Condition { get; }
-		internal override bool Matches(IAttributeItem measurement) => !Condition.Matches(measurement);
-	}
-
 	public class MeasurementSearchAttributeCondition : MeasurementSearchCondition
 	{
 		public ushort Attribute { get; set; }
@@ -562,7 +534,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService.Me
 			{
 				case null: return null;
 				case MeasurementSearchAnd and: return new DataSearchAnd(and.Conditions.Select(ToDataSearchCondition).ToArray());
-				case MeasurementSearchNot not: return new DataSearchNot(not.Condition.ToDataSearchCondition());
 				case MeasurementSearchAttributeCondition c: return new DataSearchAttributeCondition { Attribute = c.Attribute, Operation = c.Operation, Value = c.Value, Type = c.Type };
 				default: throw new NotSupportedException(condition.GetType().Name);
 			}
@@ -578,7 +549,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService.Me
 			{
 				case null: return null;
 				case RestApi.GenericSearchAnd and: return new GenericSearchAnd(and.Conditions.Select(FromRest).ToArray());
-				case RestApi.GenericSearchNot not: return new GenericSearchNot(FromRest(not.Condition));
 				case RestApi.GenericSearchAttributeCondition c:
 					var like = c.Operation == RestApi.Operation.IsLikeWithWildcards;
 					return new GenericSearchAttributeCondition { Attribute = c.Attribute, Operation = c.Operation.FromRest(), Value = like ? c.Value?.Replace('*', '%').Replace('?', '_') : c.Value };
@@ -595,16 +565,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService.Me
 		}
 
 		public GenericSearchCondition[] Conditions { get; }
-	}
-
-	public class GenericSearchNot : GenericSearchCondition
-	{
-		public GenericSearchNot(GenericSearchCondition condition)
-		{
-			Condition = condition;
-		}
-
-		public GenericSearchCondition Condition { get; }
 	}
 
 	public class GenericSearchAttributeCondition : GenericSearchCondition

@@ -248,7 +248,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService.Me
 			{
 				case null: return null;
 				case GenericSearchAnd and: return new DataSearchAnd(and.Conditions.Select(c => c.ToDataSearchCondition(configuration)).ToArray());
-				case GenericSearchNot not: return new DataSearchNot(not.Condition.ToDataSearchCondition(configuration));
 				case GenericSearchAttributeCondition c:
 					var type = (configuration?.GetDefinition(c.Attribute) as AttributeDefinition)?.Type;
 					return new DataSearchAttributeCondition { Attribute = c.Attribute, Operation = c.Operation, Value = c.Value, Type = type };
@@ -265,7 +264,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService.Me
 			{
 				case null: return null;
 				case DataSearchAnd and: return new MeasurementSearchAnd(and.Conditions.Select(c => c.ToMeasurementSearchCondition()).ToArray());
-				case DataSearchNot not: return new MeasurementSearchNot(not.Condition.ToMeasurementSearchCondition());
 				case DataSearchAttributeCondition c: return new MeasurementSearchAttributeCondition { Attribute = c.Attribute, Operation = c.Operation, Value = c.Value, Type = c.Type };
 				default: throw new NotSupportedException(condition.GetType().Name);
 			}

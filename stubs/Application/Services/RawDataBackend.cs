@@ -278,20 +278,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.RawDataService
 
 		private static Func<RawDataInformation, bool> Build(FilterTree node)
 		{
-			var arguments = node.Arguments.ToArray();
-			switch (node.Name?.ToLowerInvariant())
-			{
-				case "and":
-					var all = arguments.Select(Build).ToArray();
-					return i => all.All(test => test(i));
-				case "or":
-					var any = arguments.Select(Build).ToArray();
-					return i => any.Any(test => test(i));
-				case "not" when arguments.Length == 1:
-					var inner = Build(arguments[0]);
-					return i => !inner(i);
-			}
-
 			var operation = Array.IndexOf(Operators, node.Name?.ToLowerInvariant());
 			if (operation < 0 || node.Arguments.Count != 2 || node.Arguments[1].Name != null || !Enum.TryParse(node.Arguments[0].Name, true, out RawDataField field))
 				throw new ArgumentException($"The raw data filter cannot use '{node.Name}' with these arguments.");

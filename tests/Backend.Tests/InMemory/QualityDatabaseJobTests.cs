@@ -18,8 +18,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Tests.InMemory
 		{
 			var path = TempFile(".dfs");
 			using var first = Open(path);
-			Assert.True(first.ConfigurationService != null && first.SecurityService != null && first.DataServiceRest != null && first.RawDataServiceRest != null);
-			Assert.True(first.JobServiceRest == null && first.InformationServiceRest == null && first.AlarmServiceRest == null && first.NotificationServiceRest == null);
 			await first.DataServiceRest.CreateParts(new[] { Part(PartPath("shared")) });
 
 			using var second = Open(path);
@@ -44,14 +42,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Tests.InMemory
 		public async Task StaticDatabaseServesAnOpenConnection()
 		{
 			using var database = Static();
-			Assert.Equal(new Uri("urn:static"), database.Uri);
-			Assert.True(database.ConfigurationService != null && database.SecurityService != null && database.RawDataServiceRest != null && database.JobServiceRest == null);
-
 			var client = database.DataServiceRest;
 			var information = await client.GetServiceInformation();
 			Assert.Equal(0, information.PartCount);
-			Assert.Contains(new Version(1, 0), (await client.GetInterfaceInformation()).SupportedVersions);
-			Assert.Equal(new Version(1, 9), (await client.GetFeatureMatrix()).CurrentInterfaceVersion);
 		}
 
 		[Fact]

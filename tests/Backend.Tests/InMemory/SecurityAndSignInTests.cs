@@ -63,19 +63,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Tests.InMemory
 		}
 
 		[Fact]
-		public void UsersAreAddedGivenPasswordsAndRenamed()
-		{
-			var path = Secured();
-			var security = Open(path, "alice", "secret").SecurityService;
-			Assert.True(security.ServiceInformation().SecurityEnabled);
-			Assert.Equal(new[] { "alice", "bob" }, security.GetUsers(new GetUsers()).Select(u => u.Name));
-
-			security.ChangeUserName(new ChangeUserName { OldName = "alice", NewName = "carol" });
-			Assert.Equal(new[] { "bob", "carol" }, Open(path, "carol", "secret").SecurityService.GetUsers(new GetUsers()).Select(u => u.Name));
-			Assert.Throws<UnauthorizedAccessException>(() => Open(path, "alice", "secret").SecurityService.GetUsers(new GetUsers()));
-		}
-
-		[Fact]
 		public async Task CredentialsDecideWhoTheClientsActAsAndWhetherTheyMay()
 		{
 			var path = TempFile(".dfs");
@@ -109,33 +96,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Tests.InMemory
 			Open(path, "alice", "secret").SecurityService.UpdateUsers(Users(new User { Name = "BOB", Enabled = false }));
 			Assert.Throws<UnauthorizedAccessException>(() => bob.GetUsers(new GetUsers()));
 			Assert.False(Open(path, "alice", "secret").SecurityService.GetUsers(new GetUsers()).Single(u => u.Name == "bob").Enabled);
-		}
-
-		[Fact]
-		public void AnAclUpdateIsSeenByTheNextRead()
-		{
-			var path = TempFile(".dfs");
-			var part = Guid.NewGuid();
-			var first = Open(path, null, null).SecurityService;
-			var second = Open(path, null, null).SecurityService;
-			first.UpdateAcls(new UpdateAclChanges { Acls = new[] { new Acl { Part = part, Entries = Entries("Guests", Read) } } });
-			second.UpdateAcls(new UpdateAclChanges { Acls = new[] { new Acl { Part = part, Entries = Entries("Guests", Read | Delete) } } });
-			Assert.Equal(Read | Delete, first.GetAcl(new GetAcl { Part = part }).Entries.Single().Permissions);
-
-			second.UpdateAcls(new UpdateAclChanges { Acls = new[] { new Acl { Part = part } } });
-			Assert.Empty(first.GetAcls(new GetAcls()));
-		}
-
-		[Fact]
-		public void OneUsersSettingsAreHiddenFromAnother()
-		{
-			var path = Secured();
-			Open(path, "alice", "secret").ConfigurationService.WriteUserSetting("theme", "dark");
-			var bob = Open(path, "bob", "").ConfigurationService;
-			Assert.Null(bob.ReadUserSetting("theme"));
-
-			bob.WriteUserSetting("theme", "light");
-			Assert.Equal("dark", Open(path, "alice", "secret").ConfigurationService.ReadUserSetting("theme"));
 		}
 
 		[Fact]

@@ -13,6 +13,7 @@ using Zenlelio.WELVIREL.PiWeb.Metrology.ValueStatus;
 namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.MeasurementStatus
 {
 	using MeasuredValueStatus = Metrology.ValueStatus.MeasuredValueStatus;
+
 	internal class MeasurementStatus
 	{
 		private MeasurementStatus( DataMeasurement measurement, IEnumerable<Guid> notableValueCharacteristicUuids, int totalCharacteristicsCount, int measuredCharacteristicsCount )

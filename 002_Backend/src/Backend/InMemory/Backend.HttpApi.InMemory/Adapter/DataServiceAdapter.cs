@@ -162,7 +162,7 @@ namespace Zenlelio.WELVIREL.PiWeb.HttpApi.InMemory.Adapter
 				{
 					var service = CreateDataService( connection, security, timing );
 					var status = service.DataDelete( Backend.Application.AppServices.DataService.Data.DataDeleteCriteria.FromSoap( deleteCriteria ), true );
-					return ( uint )status.DeletedMeasurements.Sum( d => d.MeasurementUuids.Count() );
+					return ( uint )status.DeletedMeasurements.Count;
 				},
 				nameof( DataDelete ) );
 		}

@@ -328,7 +328,12 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.WebServic
 
         public Message GetAlarmRulesByPart(string partUuid)
         {
-            if (partUuid == null) return GetAlarmRules(); // WCF routes "rules" here too, without the part uuid
+            // WCF routes "rules" here too, without the part uuid
+            if (partUuid == null)
+            {
+                return GetAlarmRules();
+            }
+
             return ExceptionLogger.Execute
             (
                 _Timing, () =>
