@@ -158,14 +158,14 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService
 			var status = new CatalogueUpdateStatus();
 			var catalogs = store.Catalogs;
 
-			Catalog Changed(Guid uuid) => catalogs.GetValue(uuid) ?? throw new InvalidOperationException($"Catalog with uuid '{uuid}' doesn't exist!");
+			Catalog Existing(Guid uuid) => catalogs.GetValue(uuid) ?? throw new InvalidOperationException($"Catalog with uuid '{uuid}' doesn't exist!");
 
 			foreach (var delete in changes.DeleteCatalogue.OrEmpty())
 				catalogs.Remove(delete.Catalogue);
 			foreach (var remove in changes.RemoveFromCatalogue.OrEmpty())
 			{
 				var keys = remove.CatalogEntries.OrEmpty().Select(e => e.Key).ToList();
-				var catalog = Changed(remove.FromCatalogue);
+				var catalog = Existing(remove.FromCatalogue);
 				catalog.CatalogEntries = catalog.CatalogEntries.Where(e => !keys.Contains(e.Key)).ToArray();
 			}
 
@@ -179,10 +179,10 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService
 			foreach (var update in changes.Update.OrEmpty())
 			{
 				foreach (var simple in update.Catalogs.OrEmpty())
-					Changed(simple.Uuid).Name = simple.Name;
+					Existing(simple.Uuid).Name = simple.Name;
 				foreach (var entries in update.CatalogueEntries.OrEmpty())
 				{
-					var catalog = Changed(entries.Catalogue);
+					var catalog = Existing(entries.Catalogue);
 					var changed = entries.CatalogEntries.OrEmpty().Select(e => e.Clone()).ToList();
 					catalog.CatalogEntries = catalog.CatalogEntries.Where(e => changed.All(c => c.Key != e.Key)).Concat(changed).OrderBy(e => e.Key).ToArray();
 				}
@@ -190,14 +190,14 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService
 
 			foreach (var update in changes.UpdateCatalogue.OrEmpty())
 			{
-				var catalog = Changed(update.Catalog.Uuid);
+				var catalog = Existing(update.Catalog.Uuid);
 				catalog.Name = update.Catalog.Name;
 				catalog.ValidAttributes = (update.Attributes ?? update.Catalog.ValidAttributes).OrEmpty().ToArray();
 			}
 
 			foreach (var append in changes.AppendToCatalogue.OrEmpty())
 			{
-				var catalog = Changed(append.ToCatalogue);
+				var catalog = Existing(append.ToCatalogue);
 				var added = append.CatalogEntries.OrEmpty().Select(e => e.Clone()).ToList();
 				if (added.Any(e => catalog.CatalogEntries.Any(c => c.Key == e.Key)))
 					throw new InvalidOperationException($"The catalog '{catalog.Name}' has an entry with one of the keys {string.Join(", ", added.Select(e => e.Key))} already.");
