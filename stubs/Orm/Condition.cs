@@ -120,15 +120,6 @@ namespace Zenlelio.WELVIREL.PiWeb.ORM.Conditions
 		public static Condition Contains<T>(TableColumn column, IEnumerable<T> values, bool ignoreCase = false, StringCaseMode caseMode = StringCaseMode.CaseSensitive)
 			=> new ContainsCondition(column, values.Cast<object>(), ignoreCase || caseMode == StringCaseMode.CaseInsensitive);
 
-		/// <summary>The column's value lies between the least and the greatest of <paramref name="values"/>.</summary>
-		public static Condition Between<T>(TableColumn column, T[] values)
-		{
-			if (values.Length == 0)
-				return False;
-			var sorted = values.Cast<object>().OrderBy(v => v, ValueComparer.Default).ToArray();
-			return And(Compare(column, sorted[0], CompareMode.GreaterOrEqual), Compare(column, sorted[sorted.Length - 1], CompareMode.LessOrEqual));
-		}
-
 		/// <summary>A match against a database wildcard pattern ('%' any run, '_' one character).</summary>
 		public static Condition StringMatch(TableColumn column, string pattern, StringMatchMode matchMode, StringCaseMode caseMode, bool ignoreCase = false)
 		{

@@ -82,6 +82,11 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Tests
 			Assert.Equal(HttpStatusCode.Created, Raw(HttpMethod.Post, "packages/" + uuid, ProcessingTests.Package("Upload")).Status);
 			Assert.Equal(HttpStatusCode.Conflict, Raw(HttpMethod.Post, "packages/" + uuid, ProcessingTests.Package("Upload")).Status);
 			Assert.Equal(HttpStatusCode.Conflict, Raw(HttpMethod.Post, "packages/" + LimitUsage, ProcessingTests.Package("Upload")).Status);
+			var invalid = Guid.NewGuid();
+			Assert.Equal(HttpStatusCode.InternalServerError, Raw(HttpMethod.Post, "packages/" + invalid, Encoding.UTF8.GetBytes("no zip")).Status);
+			Assert.Equal(HttpStatusCode.InternalServerError, Raw(HttpMethod.Post, "packages/" + invalid, ProcessingTests.Package("")).Status);
+			Assert.Equal(HttpStatusCode.NotFound, Raw(HttpMethod.Get, "packages/" + invalid).Status);
+			Assert.Equal(HttpStatusCode.InternalServerError, Raw(HttpMethod.Put, "packages/" + uuid, ProcessingTests.Package("")).Status);
 
 			var replacement = ProcessingTests.Package("Upload", "2.0.0");
 			Assert.Equal(HttpStatusCode.OK, Raw(HttpMethod.Put, "packages/" + uuid, replacement).Status);
@@ -103,7 +108,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Tests
 		public void PackageThatCannotBeReadIsStoredAndListedWithoutTexts()
 		{
 			var uuid = Guid.NewGuid();
-			Assert.Equal(HttpStatusCode.Created, Raw(HttpMethod.Post, "packages/" + uuid, Encoding.UTF8.GetBytes("no zip")).Status);
+			Repository.CreateAlarmRuleDefinitionBinary(new AlarmRuleDefinitionBinary(uuid, Encoding.UTF8.GetBytes("no zip")));
 
 			var definition = _Server.Get(null, Path + "definitions").Single(d => (Guid)d["uuid"] == uuid);
 			Assert.Equal(JTokenType.Null, definition["name"].Type);

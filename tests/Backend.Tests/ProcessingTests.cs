@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Globalization;
 using System.IO;
@@ -7,8 +8,11 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using log4net;
 using Xunit;
+using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Application.Processing;
 using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm;
+using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.Services;
 using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.Settings;
 using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.BusinessEvent;
 using Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Events;
@@ -132,6 +136,30 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Tests
 			_Server.Server.ProcessEvents();
 
 			Assert.Single(_Server.Get("failing", "NotificationServiceRest/notifications"));
+			Assert.Empty(StoredEvents());
+		}
+
+		private sealed class FailingOnPartCreated(List<BusinessEventType> processed) : IEventProcessingService
+		{
+			public void Process(IBusinessEvent businessEvent)
+			{
+				if (businessEvent.Type == BusinessEventType.PartCreated)
+					throw new InvalidOperationException("Processing failed.");
+				processed.Add(businessEvent.Type);
+			}
+		}
+
+		[Fact]
+		public void AnEventWhoseProcessingFailsIsDroppedAndTheLaterOnesAreProcessed()
+		{
+			var connection = _Server.Server.Connection.CreateConnection("Tests");
+			CreatePart(_Server, "Dropped");
+			var processed = new List<BusinessEventType>();
+			using (var loop = new EventProcessingLoop(new BusinessEventRepository(connection), new FailingOnPartCreated(processed),
+				new InspectionPlanCacheController(new InspectionPlanCache(), connection), TimeSpan.FromHours(1), LogManager.GetLogger(typeof(ProcessingTests))))
+				Assert.Equal(2, loop.ProcessEvents());
+
+			Assert.Equal(BusinessEventType.CharacteristicCreated, Assert.Single(processed));
 			Assert.Empty(StoredEvents());
 		}
 

@@ -99,6 +99,7 @@ public class ScriptedAlarmRuleDefinitionService : IScriptedAlarmRuleDefinitionSe
             throw new ArgumentNullException(nameof(data));
         }
 
+        ValidatePackage(_Reader.ReadPackage(alarmRuleDefinitionUuid, data));
         _AlarmRuleDefinitionRepository.CreateAlarmRuleDefinitionBinary(
             new AlarmRuleDefinitionBinary(alarmRuleDefinitionUuid, data)
         );
@@ -112,6 +113,7 @@ public class ScriptedAlarmRuleDefinitionService : IScriptedAlarmRuleDefinitionSe
             throw new ArgumentNullException(nameof(data));
         }
 
+        ValidatePackage(_Reader.ReadPackage(alarmRuleDefinitionUuid, data));
         _AlarmRuleDefinitionRepository.UpdateAlarmRuleDefinitionBinary(
             new AlarmRuleDefinitionBinary(alarmRuleDefinitionUuid, data)
         );

@@ -28,13 +28,20 @@ public class NamedInMemoryServiceConnectionFactory : IServiceConnectionFactory
     public ServiceConnection Create(string connectionName)
     {
         var connection = _Connection.CreateConnection(connectionName);
+        try
+        {
+            var databaseSettings = DatabaseSettings.LoadWithCaching(connection);
+            var snapshot = CacheHandler.GetSecuritySnapshot(connection);
 
-        var databaseSettings = DatabaseSettings.LoadWithCaching(connection);
-        var snapshot = CacheHandler.GetSecuritySnapshot(connection);
+            var databaseAuthenticationSettings = new DatabaseAuthenticationSettings(databaseSettings);
+            var inMemoryAuthenticator = new Authentication.InMemoryAuthenticator(databaseAuthenticationSettings, new CachedUserLookupService(snapshot), new StaticCredentials(_Credentials));
 
-        var databaseAuthenticationSettings = new DatabaseAuthenticationSettings(databaseSettings);
-        var inMemoryAuthenticator = new Authentication.InMemoryAuthenticator(databaseAuthenticationSettings, new CachedUserLookupService(snapshot), new StaticCredentials(_Credentials));
-
-        return new ServiceConnection(connection, new SecurityContext(databaseAuthenticationSettings, databaseSettings, snapshot, inMemoryAuthenticator, StaticAdminOverride.False), true);
+            return new ServiceConnection(connection, new SecurityContext(databaseAuthenticationSettings, databaseSettings, snapshot, inMemoryAuthenticator, StaticAdminOverride.False), true);
+        }
+        catch
+        {
+            connection.Dispose();
+            throw;
+        }
     }
 }

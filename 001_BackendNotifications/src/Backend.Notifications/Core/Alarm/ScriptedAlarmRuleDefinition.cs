@@ -123,7 +123,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm
 				case NotificationPriority.Critical:
 					return AlarmService.Priority.Critical;
 				default:
-					throw new InvalidOperationException($"Unknown notification priority '${notificationPriority}'.");
+					throw new InvalidOperationException($"Unknown notification priority '{notificationPriority}'.");
 			}
 		}
 

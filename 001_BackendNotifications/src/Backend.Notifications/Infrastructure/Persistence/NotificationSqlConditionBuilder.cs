@@ -165,6 +165,12 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.Persisten
 						idColumn,
 						Condition.IsEqual( valueColumn, compareValues.First(), true ) );
 				}
+				case AnyEqualityOperation.ContainedAll:
+				{
+					return Condition.And( compareValues.Select( value => Condition.Subselect( _NotificationTable.ID,
+						idColumn,
+						Condition.IsEqual( valueColumn, value, true ) ) ).ToArray() );
+				}
 				default:
 				{
 					return Condition.Subselect( _NotificationTable.ID,

@@ -101,7 +101,7 @@ public class PropertyValue : IEquatable<PropertyValue>
                 converted = ToSerializableString();
             else if (target.IsEnum)
                 converted = Value is string text ? Enum.Parse(target, text, true) : Enum.ToObject(target, Convert.ToInt32(Value, CultureInfo.InvariantCulture));
-            else if (target == typeof(int) && Value is double number && number != Math.Floor(number))
+            else if (System.Type.GetTypeCode(target) is >= TypeCode.SByte and <= TypeCode.UInt64 && Value is double number && number != Math.Floor(number))
                 return false;
             else
                 converted = Convert.ChangeType(Value, target, CultureInfo.InvariantCulture);

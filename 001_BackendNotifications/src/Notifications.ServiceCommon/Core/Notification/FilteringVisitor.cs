@@ -122,9 +122,19 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Notification
 
 		private static bool EvalAnyEqualityOperation(AnyEqualityOperation operation, IEnumerable<Guid> leftValues, IEnumerable<Guid> rightValues)
 		{
-			if (operation == AnyEqualityOperation.ContainedAll || operation == AnyEqualityOperation.ContainedAny)
+			if (operation == AnyEqualityOperation.Equal)
+			{
+				return leftValues.Contains(rightValues.First());
+			}
+
+			if (operation == AnyEqualityOperation.ContainedAny)
 			{
 				return rightValues.ContainsAny(leftValues);
+			}
+
+			if (operation == AnyEqualityOperation.ContainedAll)
+			{
+				return rightValues.All(leftValues.Contains);
 			}
 
 			throw new InvalidOperationException($"Unknown operation type: {operation}");

@@ -17,7 +17,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.Persisten
 		private static Dictionary<long, IGrouping<long, EventProperty>> FetchEventProperties(Orm.Model.Alarms.Tables.EventPropertyTable eventPropertyTable,
 			IEnumerable<Event> events)
 		{
-			return eventPropertyTable.Select(Condition.Between(eventPropertyTable.EventID, events.Select(e => e.ID).ToArray())).GroupBy(k => k.EventID).ToDictionary(k => k.Key);
+			return eventPropertyTable.Select(Condition.Contains(eventPropertyTable.EventID, events.Select(e => e.ID).ToArray())).GroupBy(k => k.EventID).ToDictionary(k => k.Key);
 		}
 
 		private static IEnumerable<IBusinessEvent> CreateBusinessEvents(IEnumerable<Event> events, Dictionary<long, IGrouping<long, EventProperty>> eventProperties)

@@ -47,7 +47,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn
 				return null;
 
 			var catalogEntryAttribute = GetCatalogEntry( _Configuration, _Catalogs, attributeKey, catalogEntryKey )
-				.GetAttribute( catalogColumnKey );
+				?.GetAttribute( catalogColumnKey );
 
 			return catalogEntryAttribute?.RawValue ?? catalogEntryAttribute?.Value;
 		}

@@ -44,12 +44,12 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.MergeStrategy
                     {
                         mergeResult.UpdatedNotifications.Add(notification);
                     }
+                }
 
-                    foreach (var n in existingNotifications.Skip(1))
-                    {
-                        mergeResult.DeletedNotifications.Add(n.Uuid);
-                        allNotifications.Remove(n);
-                    }
+                foreach (var n in existingNotifications.Skip(1))
+                {
+                    mergeResult.DeletedNotifications.Add(n.Uuid);
+                    allNotifications.Remove(n);
                 }
             }
         }

@@ -42,7 +42,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Application.Alarm
             var previousTask = Interlocked.CompareExchange(ref _CurrentCacheTask, tcs.Task, currentCacheTask);
             if (previousTask != currentCacheTask)
             {
-                return previousTask.GetAwaiter().GetResult();
+                return previousTask == InvalidCacheTask ? GetState(service) : previousTask.GetAwaiter().GetResult();
             }
 
             try

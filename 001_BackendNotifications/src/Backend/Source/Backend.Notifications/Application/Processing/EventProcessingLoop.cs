@@ -8,7 +8,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Application.Processing
 
     /// <summary>
     ///     Runs the stored business events through the event processing service in the background, oldest first,
-    ///     and deletes each event once it is processed.
+    ///     and deletes each event once it is processed, or once its processing failed.
     /// </summary>
     public sealed class EventProcessingLoop : IDisposable
     {
@@ -77,7 +77,15 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Application.Processing
                 var businessEvents = _BusinessEventRepository.GetEvents(BatchSize).Where(e => e != null).ToList();
                 foreach (var businessEvent in businessEvents)
                 {
-                    _EventProcessingService.Process(businessEvent);
+                    try
+                    {
+                        _EventProcessingService.Process(businessEvent);
+                    }
+                    catch (Exception exception)
+                    {
+                        _Log.Error($"Error while processing the event '{businessEvent.Type}' [{businessEvent.Uuid}]; it is dropped.", exception);
+                    }
+
                     _BusinessEventRepository.DeleteEvent(businessEvent);
                 }
 

@@ -122,7 +122,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.WebServic
                 PartUuid = info.PartUuid,
                 RuleUuid = info.AlarmRuleDefinitionUuid,
                 Status = info.Status.ToString(),
-                Language = info.Language.Name,
+                Language = info.Language?.Name,
                 PropertyConfiguration = info.PropertyConfiguration.ToViewModel()
             };
         }
