@@ -28,7 +28,7 @@ public sealed class InMemoryQualityDatabase : IQualityDatabase
     /// <summary>
     /// Age after which the database statistics are re-calculated (10 minutes).
     /// </summary>
-    private static readonly TimeSpan DatabaseStatisticsCalulationInterval = TimeSpan.FromMinutes(10);
+    private static readonly TimeSpan DatabaseStatisticsCalculationInterval = TimeSpan.FromMinutes(10);
 
 
     /// <summary>URI connecting with a quality-database.</summary>
@@ -82,7 +82,7 @@ public sealed class InMemoryQualityDatabase : IQualityDatabase
         {
             var databaseSettings = DatabaseSettings.Load(dataContextConnection);
 
-            if (databaseSettings.LastDatabaseStatisticsTimestamp < DateTime.UtcNow - DatabaseStatisticsCalulationInterval)
+            if (databaseSettings.LastDatabaseStatisticsTimestamp < DateTime.UtcNow - DatabaseStatisticsCalculationInterval)
                 // this updates the statistics without writing them.
                 databaseSettings.Statistics = DatabaseManager.CalculateDatabaseStatistics(dataContextConnection);
         }

@@ -24,8 +24,7 @@ public class ServiceAdapter
     {
         _ServiceConnectionFactory = serviceConnectionFactory;
 
-        var typeName = GetType().Name;
-        Log = LogManager.GetLogger(typeName);
+        Log = LogManager.GetLogger(GetType().Name);
         AuditLog = new AuditLogAdapter(LogManager.GetLogger("Audit"));
     }
 

@@ -27,14 +27,12 @@ public class StaticServiceConnectionFactory : IServiceConnectionFactory
 
     public ServiceConnection Create(string connectionName)
     {
-        var connection = _Connection;
-
-        var databaseSettings = DatabaseSettings.LoadWithCaching(connection);
-        var snapshot = CacheHandler.GetSecuritySnapshot(connection);
+        var databaseSettings = DatabaseSettings.LoadWithCaching(_Connection);
+        var snapshot = CacheHandler.GetSecuritySnapshot(_Connection);
 
         var databaseAuthenticationSettings = new DatabaseAuthenticationSettings(databaseSettings);
         var inMemoryAuthenticator = new Authentication.InMemoryAuthenticator(databaseAuthenticationSettings, new CachedUserLookupService(snapshot), new StaticCredentials(_Credentials));
 
-        return new ServiceConnection(connection, new SecurityContext(databaseAuthenticationSettings, databaseSettings, snapshot, inMemoryAuthenticator, StaticAdminOverride.False), false);
+        return new ServiceConnection(_Connection, new SecurityContext(databaseAuthenticationSettings, databaseSettings, snapshot, inMemoryAuthenticator, StaticAdminOverride.False), false);
     }
 }

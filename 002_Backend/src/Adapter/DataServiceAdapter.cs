@@ -697,8 +697,8 @@ namespace Zenlelio.WELVIREL.PiWeb.HttpApi.InMemory.Adapter
 				Execute( ( connection, security, timing ) =>
 					{
 						var service = CreateDataService( connection, security, timing );
-						var part = service.StreamedInspectionPlanSearch( criteria ).OfType<Backend.Domain.Data.InspectionPlan.InspectionPlanCharacteristic>().ToArray();
-						return part.Select( p => p.ToRest() );
+						var characteristics = service.StreamedInspectionPlanSearch( criteria ).OfType<Backend.Domain.Data.InspectionPlan.InspectionPlanCharacteristic>().ToArray();
+						return characteristics.Select( c => c.ToRest() );
 					}, nameof( GetCharacteristicsByUuids ) ), cancellationToken );
 		}
 
@@ -755,7 +755,7 @@ namespace Zenlelio.WELVIREL.PiWeb.HttpApi.InMemory.Adapter
 				Execute( ( connection, security, timing ) =>
 					{
 						var service = CreateDataService( connection, security, timing );
-						var existingParts = service.StreamedInspectionPlanSearch( new InspectionPlanSearchCriteria()
+						var existingCharacteristics = service.StreamedInspectionPlanSearch( new InspectionPlanSearchCriteria()
 						{
 							UuidRestriction = characteristics.Select( i => i.Uuid ).ToArray(),
 							RestrictToEntity = RestrictToEntityType.Characteristics,
@@ -770,7 +770,7 @@ namespace Zenlelio.WELVIREL.PiWeb.HttpApi.InMemory.Adapter
 						foreach ( var characteristic in characteristics )
 						{
 							Backend.Domain.Data.InspectionPlan.InspectionPlanCharacteristic restCharacteristic = characteristic.FromRest();
-							Backend.Domain.Data.Paths.PathInformation existingPath = existingParts.GetValue( characteristic.Uuid );
+							Backend.Domain.Data.Paths.PathInformation existingPath = existingCharacteristics.GetValue( characteristic.Uuid );
 							if ( existingPath == null )
 								throw new InvalidOperationException( $"Item with uuid '{characteristic.Uuid}' doesn't exist!" );
 
@@ -855,7 +855,7 @@ namespace Zenlelio.WELVIREL.PiWeb.HttpApi.InMemory.Adapter
 						var criteria = new Backend.Application.AppServices.DataService.Measurements.MeasurementSearchCriteria()
 						{
 							RequestedMeasurementAttributes = domainFilter?.RequestedMeasurementAttributes ?? new Backend.Domain.Data.Attributes.AttributeSelector( Backend.Domain.Data.Attributes.AllAttributeSelection.None ),
-							Order = domainFilter?.OrderBy ?? new[] { new Backend.Application.AppServices.DataService.Order( 4, Backend.Application.AppServices.DataService.OrderDirection.Descending, Backend.Domain.Data.Entity.Measurement ) },
+							Order = domainFilter?.OrderBy ?? new[] { new Backend.Application.AppServices.DataService.Order( Backend.Domain.Data.WellKnownKeys.MeasuringTime, Backend.Application.AppServices.DataService.OrderDirection.Descending, Backend.Domain.Data.Entity.Measurement ) },
 							Path = new Backend.Application.AppServices.DataService.Data.DataSearchPath( domainFilter?.Deep ?? false, partPath.FromRest() ),
 							PartUuid = domainFilter?.PartUuids,
 							SearchCondition = domainFilter?.SearchCondition.ToDataSearchCondition( configuration ).ToMeasurementSearchCondition(),
@@ -882,7 +882,7 @@ namespace Zenlelio.WELVIREL.PiWeb.HttpApi.InMemory.Adapter
 			var criteria = new Backend.Application.AppServices.DataService.Measurements.DistinctMeasurementAttributeValueSearchCriteria()
 			{
 				RequestedMeasurementAttribute = ( short )key,
-				Order = domainFilter?.OrderBy ?? new[] { new Backend.Application.AppServices.DataService.Order( 4, Backend.Application.AppServices.DataService.OrderDirection.Descending, Backend.Domain.Data.Entity.Measurement ) },
+				Order = domainFilter?.OrderBy ?? new[] { new Backend.Application.AppServices.DataService.Order( Backend.Domain.Data.WellKnownKeys.MeasuringTime, Backend.Application.AppServices.DataService.OrderDirection.Descending, Backend.Domain.Data.Entity.Measurement ) },
 				Path = new Backend.Application.AppServices.DataService.Data.DataSearchPath( domainFilter?.Deep ?? false, partPath.FromRest() ),
 				PartUuid = domainFilter?.PartUuids,
 				SearchCondition = domainFilter?.SearchCondition?.ToMeasurementSearchCondition(),
@@ -989,7 +989,7 @@ namespace Zenlelio.WELVIREL.PiWeb.HttpApi.InMemory.Adapter
 			{
 				RequestedValueAttributes = domainFilter?.RequestedValueAttributes ?? new Backend.Domain.Data.Attributes.AttributeSelector( Backend.Domain.Data.Attributes.AllAttributeSelection.None ),
 				RequestedMeasurementAttributes = domainFilter?.RequestedMeasurementAttributes ?? new Backend.Domain.Data.Attributes.AttributeSelector( Backend.Domain.Data.Attributes.AllAttributeSelection.None ),
-				Order = domainFilter?.OrderBy ?? new[] { new Backend.Application.AppServices.DataService.Order( 4, Backend.Application.AppServices.DataService.OrderDirection.Descending, Backend.Domain.Data.Entity.Measurement ) },
+				Order = domainFilter?.OrderBy ?? new[] { new Backend.Application.AppServices.DataService.Order( Backend.Domain.Data.WellKnownKeys.MeasuringTime, Backend.Application.AppServices.DataService.OrderDirection.Descending, Backend.Domain.Data.Entity.Measurement ) },
 				SkipPaths = true,
 				Path = new Backend.Application.AppServices.DataService.Data.DataSearchPath( domainFilter?.Deep ?? false, partPath.FromRest() ),
 				PartUuid = domainFilter?.PartUuids,

@@ -60,7 +60,7 @@ namespace Zenlelio.WELVIREL.PiWeb.HttpApi.InMemory.Adapter
 			var listParameters = Backend.Application.AppServices.RawDataService.RawDataListParameters.FromRest(restListParameters);
 
 			return Task.Run(() => Execute(
-				(connection, security, timing) => CreateRawDataService(connection, security, Log, timing).RawDataList(listParameters, (string)null).ToArray().ToRest(), "ListRawData"), cancellationToken);
+				(connection, security, timing) => CreateRawDataService(connection, security, Log, timing).RawDataList(listParameters, null).ToArray().ToRest(), "ListRawData"), cancellationToken);
 		}
 
 		/// <inheritdoc />
