@@ -3,7 +3,7 @@ using System;
 namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Application.Alarm;
 
 /// <summary>
-///     Service for <see cref="AlarmRuleDefinitionService" />
+///     Service for <see cref="Core.Alarm.ScriptedAlarmRuleDefinition" />s
 /// </summary>
 public interface IScriptedAlarmRuleDefinitionService : IAlarmRuleDefinitionService
 {

@@ -34,14 +34,14 @@ public class MixedAlarmRuleDefinitionService : IScriptedAlarmRuleDefinitionServi
     public IEnumerable<IAlarmRuleDefinition> GetAlarmRuleDefinitions()
     {
         var result = new Dictionary<Guid, IAlarmRuleDefinition>();
-        foreach (var rule in _BuiltInService.GetAlarmRuleDefinitions())
+        foreach (var definition in _BuiltInService.GetAlarmRuleDefinitions())
         {
-            result[rule.Uuid] = rule;
+            result[definition.Uuid] = definition;
         }
 
-        foreach (var rule in _ScriptedService.GetAlarmRuleDefinitions())
+        foreach (var definition in _ScriptedService.GetAlarmRuleDefinitions())
         {
-            result[rule.Uuid] = rule;
+            result[definition.Uuid] = definition;
         }
 
         return result.Values;
@@ -50,8 +50,8 @@ public class MixedAlarmRuleDefinitionService : IScriptedAlarmRuleDefinitionServi
     /// <inheritdoc />
     public IAlarmRuleDefinition GetAlarmRuleDefinition(Guid alarmRuleDefinitionUuid)
     {
-        var rule = _ScriptedService.GetAlarmRuleDefinition(alarmRuleDefinitionUuid);
-        return rule ?? _BuiltInService.GetAlarmRuleDefinition(alarmRuleDefinitionUuid);
+        var definition = _ScriptedService.GetAlarmRuleDefinition(alarmRuleDefinitionUuid);
+        return definition ?? _BuiltInService.GetAlarmRuleDefinition(alarmRuleDefinitionUuid);
     }
 
     /// <inheritdoc />

@@ -15,7 +15,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Application.Processing
 
         private readonly IAlarmRuleRepository _AlarmRuleRepository;
         private readonly IAlarmRuleDefinitionService _AlarmRuleDefinitionService;
-        private readonly IServiceFactory _IServiceFactory;
+        private readonly IServiceFactory _ServiceFactory;
 
         private readonly log4net.ILog _Log;
 
@@ -27,7 +27,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Application.Processing
         {
             _AlarmRuleRepository = alarmRuleRepository ?? throw new ArgumentNullException(nameof(alarmRuleRepository));
             _AlarmRuleDefinitionService = alarmRuleDefinitionService ?? throw new ArgumentNullException(nameof(alarmRuleDefinitionService));
-            _IServiceFactory = serviceFactory ?? throw new ArgumentNullException(nameof(serviceFactory));
+            _ServiceFactory = serviceFactory ?? throw new ArgumentNullException(nameof(serviceFactory));
             _Log = log ?? throw new ArgumentNullException(nameof(log));
         }
 
@@ -73,7 +73,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Application.Processing
                 {
                     try
                     {
-                        alarmRule.Process(businessEvent, _IServiceFactory);
+                        alarmRule.Process(businessEvent, _ServiceFactory);
                     }
                     catch (Exception exc)
                     {

@@ -85,9 +85,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm
 				return this;
 			}
 
-			var info = ToBuilder();
-			info.Owner = owner;
-			return info.ToImmutable();
+			var builder = ToBuilder();
+			builder.Owner = owner;
+			return builder.ToImmutable();
 		}
 
 		public AlarmRuleInfoBuilder ToBuilder()

@@ -15,12 +15,12 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Events
 
         public Guid[] CharacteristicUuids => GetPropertyValueAsUuidList("characteristicUuids");
 
-        private static BusinessEventProperty[] CreateProperties(Guid parentPartId, IEnumerable partIds)
+        private static BusinessEventProperty[] CreateProperties(Guid parentPartId, IEnumerable characteristicIds)
         {
             return new[]
             {
                 new BusinessEventProperty("parentPartUuid", parentPartId),
-                new BusinessEventProperty("characteristicUuids", partIds)
+                new BusinessEventProperty("characteristicUuids", characteristicIds)
             };
         }
 

@@ -16,12 +16,12 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Events
 
         public IEnumerable<Guid> MeasurementIds => GetPropertyValueAsUuidList("measurementUuids");
 
-        private static BusinessEventProperty[] CreateProperties(Guid parentPartId, IEnumerable partIds)
+        private static BusinessEventProperty[] CreateProperties(Guid parentPartId, IEnumerable measurementIds)
         {
             return new[]
             {
                 new BusinessEventProperty("parentPartUuid", parentPartId),
-                new BusinessEventProperty("measurementUuids", partIds)
+                new BusinessEventProperty("measurementUuids", measurementIds)
             };
         }
 

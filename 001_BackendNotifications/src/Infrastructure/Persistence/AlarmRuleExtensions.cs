@@ -127,15 +127,15 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.Persisten
 					   : new(viewModel.Key, viewModel.SpecialOperation);
 		}
 
-		public static string? SerializePropertyConfiguration(IImmutableDictionary<string, PropertyValue> propertyconfiguration)
+		public static string? SerializePropertyConfiguration(IImmutableDictionary<string, PropertyValue> propertyConfiguration)
 		{
-			if (propertyconfiguration.Count is 0)
+			if (propertyConfiguration.Count is 0)
 				return null;
 
 			try
 			{
 				return JsonConvert.SerializeObject(
-					propertyconfiguration.ToDictionary(p => p.Key, p => AlarmRuleDefinitionViewModelHelper.CreateViewModel(p.Value)),
+					propertyConfiguration.ToDictionary(p => p.Key, p => AlarmRuleDefinitionViewModelHelper.CreateViewModel(p.Value)),
 					Formatting.None);
 			}
 			catch

@@ -66,17 +66,17 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.Persisten
 					parts = GetPropertyValue(propertyList, PropertyDefinitions.Parts);
 					return new PartChangedEvent(mappingEvent.Uuid, mappingEvent.Created, parentPartUuid, parts);
 				case BusinessEventType.MeasurementCreated:
-					var parentCharacteristicUuid = GetPropertyValue(propertyList, PropertyDefinitions.ParentPartUuid);
+					parentPartUuid = GetPropertyValue(propertyList, PropertyDefinitions.ParentPartUuid);
 					var measurements = GetPropertyValue(propertyList, PropertyDefinitions.Measurements);
-					return new MeasurementsCreatedEvent(mappingEvent.Uuid, mappingEvent.Created, parentCharacteristicUuid, measurements);
+					return new MeasurementsCreatedEvent(mappingEvent.Uuid, mappingEvent.Created, parentPartUuid, measurements);
 				case BusinessEventType.MeasurementDeleted:
-					parentCharacteristicUuid = GetPropertyValue(propertyList, PropertyDefinitions.ParentPartUuid);
+					parentPartUuid = GetPropertyValue(propertyList, PropertyDefinitions.ParentPartUuid);
 					measurements = GetPropertyValue(propertyList, PropertyDefinitions.Measurements);
-					return new MeasurementsDeletedEvent(mappingEvent.Uuid, mappingEvent.Created, parentCharacteristicUuid, measurements);
+					return new MeasurementsDeletedEvent(mappingEvent.Uuid, mappingEvent.Created, parentPartUuid, measurements);
 				case BusinessEventType.MeasurementUpdated:
-					parentCharacteristicUuid = GetPropertyValue(propertyList, PropertyDefinitions.ParentPartUuid);
+					parentPartUuid = GetPropertyValue(propertyList, PropertyDefinitions.ParentPartUuid);
 					measurements = GetPropertyValue(propertyList, PropertyDefinitions.Measurements);
-					return new MeasurementsChangedEvent(mappingEvent.Uuid, mappingEvent.Created, parentCharacteristicUuid, measurements);
+					return new MeasurementsChangedEvent(mappingEvent.Uuid, mappingEvent.Created, parentPartUuid, measurements);
 				default:
 					return null;
 			}

@@ -31,9 +31,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.Persisten
             IEnumerable<Orm.Model.Notifications.Mapping.NotificationProperty> mappingNotificationProperties, IEnumerable<NotificationPart> notificationParts,
             IEnumerable<NotificationCharacteristic> notificationCharacteristics, IEnumerable<NotificationMeasurement> notificationMeasurements)
         {
-            var testProperties = mappingNotificationProperties.Select(p => p.ToCore());
+            var properties = mappingNotificationProperties.Select(p => p.ToCore());
 
-            return new Core.Notification.Notification(mappingNotification.Subject, mappingNotification.Message, testProperties)
+            return new Core.Notification.Notification(mappingNotification.Subject, mappingNotification.Message, properties)
             {
                 Uuid = mappingNotification.Uuid,
                 AlarmRuleUuid = mappingNotification.AlarmRuleUuid,

@@ -16,14 +16,14 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.Persisten
                 { AlarmService.Priority.Low, NotificationPriority.Low }
             });
 
-        public static NotificationPriority ToMapping(this AlarmService.Priority state)
+        public static NotificationPriority ToMapping(this AlarmService.Priority priority)
         {
-            return Map[state];
+            return Map[priority];
         }
 
-        public static AlarmService.Priority ToCore(this NotificationPriority state)
+        public static AlarmService.Priority ToCore(this NotificationPriority priority)
         {
-            return Map[state];
+            return Map[priority];
         }
     }
 }

@@ -20,14 +20,14 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.Persisten
                   { NotificationPropertyDataType.String, NotificationDataType.String }
               });
 
-        public static NotificationDataType ToMapping(this NotificationPropertyDataType eventType)
+        public static NotificationDataType ToMapping(this NotificationPropertyDataType dataType)
         {
-            return Map[eventType];
+            return Map[dataType];
         }
 
-        public static NotificationPropertyDataType ToCore(this NotificationDataType trigger)
+        public static NotificationPropertyDataType ToCore(this NotificationDataType mappingDataType)
         {
-            return Map[trigger];
+            return Map[mappingDataType];
         }
     }
 }

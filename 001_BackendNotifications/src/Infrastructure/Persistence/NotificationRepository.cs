@@ -63,7 +63,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.Persisten
             NotificationsPageKey pageKey,
             Condition condition)
         {
-            Condition filterForDeletedAlarms = Condition.UserNameStringMatch (_NotificationTable.UserName, userName, ignoreCase: true);
+            Condition userNameFilter = Condition.UserNameStringMatch (_NotificationTable.UserName, userName, ignoreCase: true);
 
             var columns = new []
             {
@@ -88,9 +88,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.Persisten
             // If the limit is null, we just load all notifications. This is most likely for smaller calls (e.g. from monitoring), where a sorting and multiple queries just generates overhead.
             if (pageKey?.Limit == null)
             {
-                var finalCondition = filterForDeletedAlarms;
+                var finalCondition = userNameFilter;
                 if (condition != null)
-                    finalCondition = Condition.And (filterForDeletedAlarms, condition);
+                    finalCondition = Condition.And (userNameFilter, condition);
 
                 notificationsQuery = new SelectQuery (_Connection.Model,
                                                       _NotificationTable,
@@ -489,13 +489,13 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.Persisten
             var originals = notifications.ToList();
             using (AutoTransaction t = AutoTransaction.BeginTransaction (_Connection))
             {
-                List<Core.Notification.Notification> existingNotifcations = GetNotificationsByUuid (
+                List<Core.Notification.Notification> existingNotifications = GetNotificationsByUuid (
                                                                                     originals.Select (n => n.Uuid),
                                                                                     userName,
                                                                                     null)
                                                                                 .ToList();
 
-                List<Core.Notification.Notification> deletedNotifications = originals.Except (existingNotifcations, NotificationIdentityEqualityComparer.Default).ToList();
+                List<Core.Notification.Notification> deletedNotifications = originals.Except (existingNotifications, NotificationIdentityEqualityComparer.Default).ToList();
 
                 if (deletedNotifications.Any())
                 {

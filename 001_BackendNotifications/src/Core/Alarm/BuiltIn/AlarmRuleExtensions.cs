@@ -8,23 +8,23 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn
 	{
 		public static List<NotificationProperty> CreateDefaultNotificationProperties( this IAlarmRule alarmRule )
 		{
-			var contexts = new List<NotificationProperty>
+			var properties = new List<NotificationProperty>
 			{
 				new NotificationProperty( "PiWeb.General.Language", alarmRule.Language.Name ),
 			};
-			contexts.Add( new NotificationProperty( "PiWeb.General.AlarmRuleDefinitionUuid", alarmRule.Rule.Uuid.ToString() ) );
-			IncludeRuleProperty( contexts, alarmRule, "PiWeb.Config.Filter.CharacteristicName" );
-			IncludeRuleProperty( contexts, alarmRule, "PiWeb.Config.Filter.Characteristic" );
-			IncludeRuleProperty( contexts, alarmRule, "PiWeb.Config.Filter.Measurement" );
-			return contexts;
+			properties.Add( new NotificationProperty( "PiWeb.General.AlarmRuleDefinitionUuid", alarmRule.Rule.Uuid.ToString() ) );
+			IncludeRuleProperty( properties, alarmRule, "PiWeb.Config.Filter.CharacteristicName" );
+			IncludeRuleProperty( properties, alarmRule, "PiWeb.Config.Filter.Characteristic" );
+			IncludeRuleProperty( properties, alarmRule, "PiWeb.Config.Filter.Measurement" );
+			return properties;
 		}
 
 		private static void IncludeRuleProperty( ICollection<NotificationProperty> properties, IAlarmRule alarmRule, string rulePropertyName )
 		{
-			if ( !alarmRule.PropertyConfiguration.TryGetValue( rulePropertyName, out PropertyValue characteristicNameValue ) )
+			if ( !alarmRule.PropertyConfiguration.TryGetValue( rulePropertyName, out PropertyValue propertyValue ) )
 				return;
 
-			properties.Add( new NotificationProperty( rulePropertyName, characteristicNameValue.ToSerializableString() ) );
+			properties.Add( new NotificationProperty( rulePropertyName, propertyValue.ToSerializableString() ) );
 		}
 	}
 }

@@ -51,8 +51,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.MergeStrategy
 
         private static void Validate(IEnumerable<Core.Notification.Notification> createdNotifications)
         {
-            var createdNotificationsContainsMoreThanOneMeasurementUuid = createdNotifications.All(HasSingleMeasurementUuid);
-            if (!createdNotificationsContainsMoreThanOneMeasurementUuid)
+            if (!createdNotifications.All(HasSingleMeasurementUuid))
             {
                 throw new MergeNotificationsFailedException("Every notification must be associated with one and only one measurement.");
             }

@@ -37,9 +37,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.Services
 			if (pathInformation == null)
 				return EmptyInspectionPlanCharacteristics;
 
-			InspectionPlanSearchCriteria characteristicSearchCriteria2 = ServiceAdapterHelper.CreateCharacteristicSearchCriteria(pathInformation, characteristicSearchCriteria);
+			InspectionPlanSearchCriteria inspectionPlanSearchCriteria = ServiceAdapterHelper.CreateCharacteristicSearchCriteria(pathInformation, characteristicSearchCriteria);
 
-			var characteristics = _DataServiceBackend.StreamedInspectionPlanSearch(characteristicSearchCriteria2)
+			var characteristics = _DataServiceBackend.StreamedInspectionPlanSearch(inspectionPlanSearchCriteria)
 				.OfType<InspectionPlanCharacteristic>();
 
 			if (!string.IsNullOrEmpty(characteristicSearchCriteria?.NameFilter))

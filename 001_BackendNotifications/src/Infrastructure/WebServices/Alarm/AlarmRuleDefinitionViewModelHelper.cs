@@ -103,7 +103,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.WebServic
 
             if (type == PropertyValue.ValueType.AttributeFilterConditions)
             {
-                if (!(viewModel.Value is JArray hitValue))
+                if (!(viewModel.Value is JArray conditionArray))
                 {
                     return AttributeFilterConditions.Empty;
                 }
@@ -119,15 +119,15 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.WebServic
                 var serializer = JsonSerializer.Create(serializerSettings);
 
                 return new AttributeFilterConditions(
-                    hitValue.Select(t =>
+                    conditionArray.Select(t =>
                     {
-                        var viewModel2 = t.ToObject<AlarmService.AttributeFilterConditionViewModel>(serializer);
-                        if (viewModel2.SpecialOperation == DataService.Rest.SpecialOperation.None)
+                        var conditionViewModel = t.ToObject<AlarmService.AttributeFilterConditionViewModel>(serializer);
+                        if (conditionViewModel.SpecialOperation == DataService.Rest.SpecialOperation.None)
                         {
-                            return new AttributeFilterCondition(viewModel2.Key, viewModel2.Operation, viewModel2.Value);
+                            return new AttributeFilterCondition(conditionViewModel.Key, conditionViewModel.Operation, conditionViewModel.Value);
                         }
 
-                        return new AttributeFilterCondition(viewModel2.Key, viewModel2.SpecialOperation);
+                        return new AttributeFilterCondition(conditionViewModel.Key, conditionViewModel.SpecialOperation);
                     })
                 );
             }

@@ -132,15 +132,15 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.WebServic
             return Common.Enum.EnumParser<AlarmRuleStatus>.Parse(status);
         }
 
-        private static IImmutableDictionary<string, PropertyValue> ToConfiguration(this IDictionary<string, AlarmService.PropertyValueViewModel> definition)
+        private static IImmutableDictionary<string, PropertyValue> ToConfiguration(this IDictionary<string, AlarmService.PropertyValueViewModel> configuration)
         {
-            var transformed = definition?.ToImmutableDictionary(p => p.Key, p => AlarmRuleDefinitionViewModelHelper.CreateValue(p.Value));
+            var transformed = configuration?.ToImmutableDictionary(p => p.Key, p => AlarmRuleDefinitionViewModelHelper.CreateValue(p.Value));
             return transformed ?? ImmutableDictionary<string, PropertyValue>.Empty;
         }
 
-        private static IDictionary<string, AlarmService.PropertyValueViewModel> ToViewModel(this IImmutableDictionary<string, PropertyValue> definition)
+        private static IDictionary<string, AlarmService.PropertyValueViewModel> ToViewModel(this IImmutableDictionary<string, PropertyValue> configuration)
         {
-            return definition.ToDictionary(p => p.Key, p => AlarmRuleDefinitionViewModelHelper.CreateViewModel(p.Value));
+            return configuration.ToDictionary(p => p.Key, p => AlarmRuleDefinitionViewModelHelper.CreateViewModel(p.Value));
         }
     }
 }

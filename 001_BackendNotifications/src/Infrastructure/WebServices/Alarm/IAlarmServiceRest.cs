@@ -12,7 +12,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.WebServic
         [OperationContract, WebGet( UriTemplate = @"/" )]
         Message GetInterfaceInformation();
 
-        #region IAlarmDefinitionService
+        #region IAlarmRuleDefinitionService
 
         [OperationContract, WebInvoke( Method = @"GET", UriTemplate = @"definitions", BodyStyle = WebMessageBodyStyle.Bare )]
         Message GetAlarmRuleDefinitions();

@@ -29,13 +29,13 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Commo
 			{
 				throw new ArgumentNullException("alarmRule");
 			}
-			string value = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.NotificationPriority", AlarmService.Priority.Normal.ToString());
+			string priorityName = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.NotificationPriority", AlarmService.Priority.Normal.ToString());
 			string characteristicNameFilter = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.Filter.CharacteristicName", string.Empty);
 			AttributeFilterConditions measurementFilterConditions = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.Filter.Measurement", AttributeFilterConditions.Empty);
 			AttributeFilterConditions characteristicFilterConditions = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.Filter.Characteristic", AttributeFilterConditions.Empty);
 
 
-			return new AlarmRuleConfiguration(EnumParser<AlarmService.Priority>.Parse(value), characteristicNameFilter, characteristicFilterConditions, measurementFilterConditions);
+			return new AlarmRuleConfiguration(EnumParser<AlarmService.Priority>.Parse(priorityName), characteristicNameFilter, characteristicFilterConditions, measurementFilterConditions);
 		}
 
 		#endregion

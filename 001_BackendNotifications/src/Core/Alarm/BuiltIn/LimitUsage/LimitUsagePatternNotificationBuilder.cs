@@ -64,16 +64,16 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Limit
 				limitType,
 				maxLimitUsage);
 
-			var largestLocalTime = measurements.Min(m => m.TimeOrCreationDate).ToLocalTime();
-			var smallestLocalTime = measurements.Max(m => m.TimeOrCreationDate).ToLocalTime();
+			var earliestLocalTime = measurements.Min(m => m.TimeOrCreationDate).ToLocalTime();
+			var latestLocalTime = measurements.Max(m => m.TimeOrCreationDate).ToLocalTime();
 			var notableMeasuredValuesTextStringBuilder = new StringBuilder();
 			if (measurements.Count == 1)
 			{
 				notableMeasuredValuesTextStringBuilder.AppendLine(
 					ResourceHelper.Format<LimitUsagePatternNotificationBuilder>(_AlarmRule.Language,
 						"NotableMeasuredValuesText_SingleMeasurement",
-						largestLocalTime.ToString("d", System.Globalization.DateTimeFormatInfo.GetInstance(_AlarmRule.Language)),
-						largestLocalTime.ToString("T", System.Globalization.DateTimeFormatInfo.GetInstance(_AlarmRule.Language)),
+						earliestLocalTime.ToString("d", System.Globalization.DateTimeFormatInfo.GetInstance(_AlarmRule.Language)),
+						earliestLocalTime.ToString("T", System.Globalization.DateTimeFormatInfo.GetInstance(_AlarmRule.Language)),
 						characteristicTextInformation.CharacteristicName,
 						characteristicTextInformation.PartName));
 				notableMeasuredValuesTextStringBuilder.AppendLine();
@@ -85,13 +85,13 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Limit
 			}
 			else
 			{
-				if (largestLocalTime.Date != smallestLocalTime.Date)
+				if (earliestLocalTime.Date != latestLocalTime.Date)
 				{
 					notableMeasuredValuesTextStringBuilder.AppendLine(
 						ResourceHelper.Format<LimitUsagePatternNotificationBuilder>(_AlarmRule.Language,
 							"NotableMeasuredValuesText_DifferentDays",
-							largestLocalTime.ToString("d", System.Globalization.DateTimeFormatInfo.GetInstance(_AlarmRule.Language)),
-							smallestLocalTime.ToString("d", System.Globalization.DateTimeFormatInfo.GetInstance(_AlarmRule.Language)),
+							earliestLocalTime.ToString("d", System.Globalization.DateTimeFormatInfo.GetInstance(_AlarmRule.Language)),
+							latestLocalTime.ToString("d", System.Globalization.DateTimeFormatInfo.GetInstance(_AlarmRule.Language)),
 							measurements.Count,
 							characteristicTextInformation.CharacteristicName,
 							characteristicTextInformation.PartName));
@@ -101,9 +101,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Limit
 					notableMeasuredValuesTextStringBuilder.AppendLine(
 						ResourceHelper.Format<LimitUsagePatternNotificationBuilder>(_AlarmRule.Language,
 							"NotableMeasuredValuesText_SameDay",
-							largestLocalTime.ToString("T", System.Globalization.DateTimeFormatInfo.GetInstance(_AlarmRule.Language)),
-							smallestLocalTime.ToString("T", System.Globalization.DateTimeFormatInfo.GetInstance(_AlarmRule.Language)),
-							smallestLocalTime.ToString("d", System.Globalization.DateTimeFormatInfo.GetInstance(_AlarmRule.Language)),
+							earliestLocalTime.ToString("T", System.Globalization.DateTimeFormatInfo.GetInstance(_AlarmRule.Language)),
+							latestLocalTime.ToString("T", System.Globalization.DateTimeFormatInfo.GetInstance(_AlarmRule.Language)),
+							latestLocalTime.ToString("d", System.Globalization.DateTimeFormatInfo.GetInstance(_AlarmRule.Language)),
 							measurements.Count,
 							characteristicTextInformation.CharacteristicName,
 							characteristicTextInformation.PartName));

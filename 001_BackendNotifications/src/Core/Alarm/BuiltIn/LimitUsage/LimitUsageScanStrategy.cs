@@ -202,7 +202,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Limit
 			}
 		}
 
-		private List<DataMeasurement> GetCombinedMeasuredValueStatusMeasurements()
+		private List<DataMeasurement> GetCombinedLimitUsageMeasurements()
 		{
 			if (_LeftPatternContext.PatternMeasurements.Count == 0)
 			{
@@ -250,7 +250,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Limit
 			AcceptCandidateMeasurement(_RightPatternContext, ScanDirection.Right);
 
 			List<LimitUsagePattern> patterns = new List<LimitUsagePattern>();
-			List<DataMeasurement> measurements = GetCombinedMeasuredValueStatusMeasurements();
+			List<DataMeasurement> measurements = GetCombinedLimitUsageMeasurements();
 			patterns.Add(new LimitUsagePattern(measurements));
 			return new PatternScanResult<LimitUsagePattern>(patterns, _SettledMeasurements.Keys, new Guid[0]);
 		}

@@ -7,13 +7,13 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Oscil
 {
     class OscillationPattern : IMeasurementPattern
     {
-        private readonly List<DataMeasurement> mMeasurements;
+        private readonly List<DataMeasurement> _Measurements;
 
         public OscillationPattern(List<DataMeasurement> measurements)
         {
-            mMeasurements = measurements ?? throw new ArgumentNullException(nameof(measurements));
+            _Measurements = measurements ?? throw new ArgumentNullException(nameof(measurements));
         }
 
-        public IReadOnlyList<DataMeasurement> PatternMeasurements => mMeasurements;
+        public IReadOnlyList<DataMeasurement> PatternMeasurements => _Measurements;
     }
 }

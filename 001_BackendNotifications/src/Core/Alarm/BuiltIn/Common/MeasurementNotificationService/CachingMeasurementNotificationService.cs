@@ -101,10 +101,10 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Commo
             ? measurements.Count - startIndex
             : MeasurementsRestrictionBatchSize;
 
-         var batchUuid = measurements.GetRange(startIndex, count);
+         var batchUuids = measurements.GetRange(startIndex, count);
 
          var condition = NotificationService.NotificationFilter.NotificationCondition.Measurements
-                                            .IsAnyIn(batchUuid);
+                                            .IsAnyIn(batchUuids);
 
          if (_CharacteristicUuids == null)
          {

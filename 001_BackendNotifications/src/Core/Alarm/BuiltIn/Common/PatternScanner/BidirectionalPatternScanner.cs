@@ -39,7 +39,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Commo
 
 			DateTime? previousReferenceTime = null;
 			bool isExhausted = false;
-			int scanStepping = 0;
+			int readCount = 0;
 			while (!isExhausted)
 			{
 				if (iterationMeasurement.Time == null)
@@ -52,11 +52,11 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Commo
 					throw new InvalidOperationException("Not allowed to loop over the same reference time.");
 				}
 
-				var currentScanStepping = GetScanStepping(scanStepping);
+				var currentScanStepping = GetScanStepping(readCount);
 				Log.Debug($"Get adjacent measurements with scan stepping '{currentScanStepping}'.");
 				var adjacentMeasurements = _AdjacentMeasurementsService.GetAdjacentMeasurements(
 					iterationMeasurement.Time.Value, iterationDirection, currentScanStepping, out isExhausted);
-				scanStepping++;
+				readCount++;
 				previousReferenceTime = iterationMeasurement.Time.Value;
 
 				if (adjacentMeasurements.Count == 0)
