@@ -97,7 +97,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm
 				   string.Equals(x.GetName(CultureInfo.InvariantCulture), y.GetName(CultureInfo.InvariantCulture)) &&
 				   string.Equals(x.GetDescription(CultureInfo.InvariantCulture), y.GetDescription(CultureInfo.InvariantCulture)) &&
 				   string.Equals(x.GetCategory(CultureInfo.InvariantCulture), y.GetCategory(CultureInfo.InvariantCulture)) &&
-				   (x.Properties as IDictionary<string, string>).DictionaryEquals((y.Properties as IDictionary<string, string>).ToDictionary((KeyValuePair<string, string> p) => p.Key, (KeyValuePair<string, string> p) => p.Value), StringComparer.Ordinal) &&
+				   x.Properties.DictionaryEquals(y.Properties.ToDictionary(p => p.Key, p => p.Value), StringComparer.Ordinal) &&
 				   Equals(x.AvailableAlarmRuleSettings, y.AvailableAlarmRuleSettings);
 		}
 

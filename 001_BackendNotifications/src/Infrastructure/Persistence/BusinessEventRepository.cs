@@ -61,7 +61,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.Persisten
 			Orm.Model.Alarms.Tables.EventTable eventTable = _Connection.Model.Tables.Event;
 			Orm.Model.Alarms.Tables.EventPropertyTable eventPropertyTable = _Connection.Model.Tables.EventProperty;
 
-			Orm.Model.Alarms.Mapping.Event[] events = eventTable.Select(eventTable.AllColumns, orders: new QueryOrder(QueryOrderDirection.Ascending, eventTable.Created)).ToArray();
+			Event[] events = eventTable.Select(eventTable.AllColumns, orders: new QueryOrder(QueryOrderDirection.Ascending, eventTable.Created)).ToArray();
 			Dictionary<long, IGrouping<long, EventProperty>> eventProperties = FetchEventProperties(eventPropertyTable, events);
 
 			return CreateBusinessEvents(events, eventProperties);

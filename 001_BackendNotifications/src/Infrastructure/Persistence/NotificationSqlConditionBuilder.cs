@@ -228,7 +228,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Infrastructure.Persisten
 
 		public Condition Visit( StaticCondition staticCondition )
 		{
-			return !staticCondition.Value ? Condition.False : Condition.True;
+			return staticCondition.Value ? Condition.True : Condition.False;
 		}
 
 		public Condition Visit( SourceCondition sourceCondition )

@@ -27,7 +27,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.InspectionDat
                 : InspectionPlanItemType.Part;
 
             // not sure if we should just map all attributes, but it seems to be the only sane way to add the items without mapping them all manually
-            Attributes = inspectionPlanBase.Attributes.Select<Domain.Data.Attributes.Attribute, Attribute>(a => new Attribute(a)).ToList();
+            Attributes = inspectionPlanBase.Attributes.Select(a => new Attribute(a)).ToList();
 
             var characteristicType = GetCharacteristicType(inspectionPlanBase);
 

@@ -19,7 +19,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.InspectionDat
             Uuid = dataMeasurement.Uuid;
             PartUuid = dataMeasurement.PartUuid;
 
-            Attributes = dataMeasurement.Attributes.Select<Domain.Data.Attributes.Attribute, Attribute>(a => new Attribute(a));
+            Attributes = dataMeasurement.Attributes.Select(a => new Attribute(a));
             Values = GetValues(dataMeasurement);
         }
 

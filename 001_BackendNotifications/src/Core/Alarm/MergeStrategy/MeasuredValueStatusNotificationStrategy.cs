@@ -79,7 +79,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.MergeStrategy
         private static IReadOnlyCollection<Core.Notification.Notification> GetMatchingNotifications(IEnumerable<Core.Notification.Notification> allNotifications, INotificationMergeInfo info)
         {
             return info.MeasurementUuids
-                .SelectMany<Guid, Core.Notification.Notification>(uuid => allNotifications.Where(n =>
+                .SelectMany(uuid => allNotifications.Where(n =>
                     n.CharacteristicUuids.Single() == info.CharacteristicUuids.Single() &&
                     n.MeasurementUuids.Contains(uuid)
                 ))

@@ -9,7 +9,6 @@ using Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.Data;
 using Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.Measurements;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Measurements;
 using Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data;
-using Attribute = Zenlelio.WELVIREL.PiWeb.Backend.Domain.Data.WellKnownKeys;
 using DataServiceMeasurementSearchCriteria = Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.DataService.Measurements.MeasurementSearchCriteria;
 
 namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.Services
@@ -31,13 +30,12 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.Services
 
 		private static DataServiceMeasurementSearchCriteria BuildMeasurementSearchCriteria( Guid partUuid, MeasurementSearchCriteria measurementSearchCriteria )
 		{
-			var criteria = new DataServiceMeasurementSearchCriteria
+			return new DataServiceMeasurementSearchCriteria
 			{
 				PartUuid = new[] { partUuid },
 				MeasurementUuid = measurementSearchCriteria?.UuidRestriction,
 				SearchCondition = ServiceAdapterHelper.CreateMeasurementSearchCondition( measurementSearchCriteria?.Filter )
 			};
-			return criteria;
 		}
 		#endregion
 
@@ -73,17 +71,17 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.Services
 				dataServiceSearchCriteria.CharUuid = characteristicUuids.ToArray();
 			}
 
-			var fromString = @from.ToString( "o", CultureInfo.InvariantCulture );
+			var fromString = from.ToString( "o", CultureInfo.InvariantCulture );
 			var toString = to.ToString( "o", CultureInfo.InvariantCulture );
 
 			dataServiceSearchCriteria.SearchCondition = new DataSearchAnd(
-				new DataSearchAttributeCondition { Attribute = (ushort)Attribute.MeasuringTime, Operation = Operation.GreaterThanOrEquals, Value = fromString },
-				new DataSearchAttributeCondition { Attribute = (ushort)Attribute.MeasuringTime, Operation = Operation.LessThanOrEquals, Value = toString },
+				new DataSearchAttributeCondition { Attribute = WellKnownKeys.MeasuringTime, Operation = Operation.GreaterThanOrEquals, Value = fromString },
+				new DataSearchAttributeCondition { Attribute = WellKnownKeys.MeasuringTime, Operation = Operation.LessThanOrEquals, Value = toString },
 				searchConditionOriginal );
 
 			dataServiceSearchCriteria.Order = new[]
 			{
-				new Order( (ushort)Attribute.MeasuringTime, OrderDirection.Ascending, Entity.MeasurementHistory )
+				new Order( WellKnownKeys.MeasuringTime, OrderDirection.Ascending, Entity.MeasurementHistory )
 			};
 
 			var measurements = _DataServiceBackend.StreamedDataSearch( dataServiceSearchCriteria ).ToList();
@@ -94,22 +92,22 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.Services
 
 				dataServiceSearchCriteria.Order = new[]
 				{
-					new Order( (ushort)Attribute.MeasuringTime, OrderDirection.Descending, Entity.MeasurementHistory )
+					new Order( WellKnownKeys.MeasuringTime, OrderDirection.Descending, Entity.MeasurementHistory )
 				};
 
 				dataServiceSearchCriteria.SearchCondition = new DataSearchAnd(
-					new DataSearchAttributeCondition { Attribute = (ushort)Attribute.MeasuringTime, Operation = Operation.LessThan, Value = fromString },
+					new DataSearchAttributeCondition { Attribute = WellKnownKeys.MeasuringTime, Operation = Operation.LessThan, Value = fromString },
 					searchConditionOriginal );
 
 				measurements.InsertRange( 0, _DataServiceBackend.StreamedDataSearch( dataServiceSearchCriteria ).Reverse() );
 
 				dataServiceSearchCriteria.Order = new[]
 				{
-					new Order( (ushort)Attribute.MeasuringTime, OrderDirection.Ascending, Entity.MeasurementHistory )
+					new Order( WellKnownKeys.MeasuringTime, OrderDirection.Ascending, Entity.MeasurementHistory )
 				};
 
 				dataServiceSearchCriteria.SearchCondition = new DataSearchAnd(
-					new DataSearchAttributeCondition { Attribute = (ushort)Attribute.MeasuringTime, Operation = Operation.GreaterThan, Value = toString },
+					new DataSearchAttributeCondition { Attribute = WellKnownKeys.MeasuringTime, Operation = Operation.GreaterThan, Value = toString },
 					searchConditionOriginal );
 
 				measurements.AddRange( _DataServiceBackend.StreamedDataSearch( dataServiceSearchCriteria ) );
@@ -129,7 +127,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.Services
 			}
 			var operation = searchDirection == SearchDirection.Preceding ? Operation.LessThanOrEquals : Operation.GreaterThanOrEquals;
 			var formatedDate = referenceDate.ToString( "o", CultureInfo.InvariantCulture );
-			searchConditions.Add( new DataSearchAttributeCondition { Attribute = (ushort)Attribute.MeasuringTime, Operation = operation, Value = formatedDate } );
+			searchConditions.Add( new DataSearchAttributeCondition { Attribute = WellKnownKeys.MeasuringTime, Operation = operation, Value = formatedDate } );
 			dataServiceSearchCriteria.SearchCondition = new DataSearchAnd(searchConditions.ToArray());
 			if( characteristicUuids != null )
 			{
@@ -141,7 +139,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.Services
 			var orderDirection = searchDirection == SearchDirection.Preceding ? OrderDirection.Descending : OrderDirection.Ascending;
 			dataServiceSearchCriteria.Order = new[]
 			{
-				new Order( (ushort)Attribute.MeasuringTime, orderDirection, Entity.MeasurementHistory )
+				new Order( WellKnownKeys.MeasuringTime, orderDirection, Entity.MeasurementHistory )
 			};
 
 			return _DataServiceBackend.StreamedDataSearch( dataServiceSearchCriteria ).ToArray();

@@ -278,7 +278,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.Settings
 		public static readonly PropertyDefinition AbsoluteThresholdPropertyDefinition = new PropertyDefinitionBuilder
 																						{
 																							Id = "PiWeb.Config.Measurement.AbsoluteThreshold",
-																							DefaultValue = (PropertyValue) AbsoluteThresholdDefaultValue,
+																							DefaultValue = AbsoluteThresholdDefaultValue,
 																							Name = culture => ResourceHelper.Get( typeof( CommonPropertyDefinitions ), "Prop.AbsoluteThreshold", culture ),
 																							Description =
 																								culture =>
@@ -298,7 +298,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.Settings
 		public static readonly PropertyDefinition RelativeThresholdPropertyDefinition = new PropertyDefinitionBuilder
 																						{
 																							Id = "PiWeb.Config.Measurement.RelativeThreshold",
-																							DefaultValue = (PropertyValue) RelativeThresholdDefaultValue,
+																							DefaultValue = RelativeThresholdDefaultValue,
 																							Name =
 																								culture =>
 																								ResourceHelper.Get( typeof( CommonPropertyDefinitions ), "Prop.RelativeThreshold", culture ),
@@ -320,7 +320,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.Settings
 		public static readonly PropertyDefinition MaxLimitUsagePropertyDefinition = new PropertyDefinitionBuilder
 																					{
 																						Id = "PiWeb.Config.Measurement.MaxLimitUsage",
-																						DefaultValue = (PropertyValue) MaxLimitUsageDefaultValue,
+																						DefaultValue = MaxLimitUsageDefaultValue,
 																						Name =
 																							culture =>
 																							ResourceHelper.Get( typeof( CommonPropertyDefinitions ), "Prop.MaxLimitUsage", culture ),
@@ -424,7 +424,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.Settings
 			return new PropertyDefinitionBuilder
 				   {
 					   Id = "PiWeb.Config.Measurement.Count",
-					   DefaultValue = (PropertyValue) defaultValue,
+					   DefaultValue = defaultValue,
 					   Name = culture => ResourceHelper.Get( typeof( CommonPropertyDefinitions ), "Prop.MinNumberOfMeasurements", culture ),
 					   Description = culture => ResourceHelper.Get( typeof( CommonPropertyDefinitions ), "MinNumberOfMeasurements", culture ),
 					   Type = PropertyType.Integer,

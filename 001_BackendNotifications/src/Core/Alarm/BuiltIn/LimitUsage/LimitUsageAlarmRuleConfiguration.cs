@@ -42,14 +42,13 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Limit
 			var limit = EnumParser<global::Common.WellKnownToleranceLimits>.Parse(rawLimitValue);
 			var priority = EnumParser<AlarmService.Priority>.Parse(rawAlarmPriority);
 
-			var config = new LimitUsageAlarmRuleConfiguration(
+			return new LimitUsageAlarmRuleConfiguration(
 				limit,
 				rawMaxLimitUsage,
 				priority,
 				measurementFilterConditions,
 				characteristicFilterConditions,
 				rawCharacteristicNameFilter);
-			return config;
 		}
 	}
 }

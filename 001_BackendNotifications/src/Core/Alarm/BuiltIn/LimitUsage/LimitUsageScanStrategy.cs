@@ -91,10 +91,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Limit
 			AttributeValueProvider attributeValueProvider = new AttributeValueProvider(_Characteristic, null, null);
 
 			LimitProvider limitProvider = new LimitProvider(attributeValueProvider);
-			ToleranceLimitsConfiguration tolerancesConfiguration = _ToleranceLimitsConfiguration;
-			Tolerance limit = limitProvider.GetLimit(context.Limit, tolerancesConfiguration);
+			Tolerance limit = limitProvider.GetLimit(context.Limit, _ToleranceLimitsConfiguration);
 
-			LimitUsageProvider limitUsageProvider = new LimitUsageProvider(attributeValueProvider, tolerancesConfiguration);
+			LimitUsageProvider limitUsageProvider = new LimitUsageProvider(attributeValueProvider, _ToleranceLimitsConfiguration);
 			var limitUsage = limitUsageProvider.GetLimitUsage(measuredValue, limit);
 			return limitUsage != null && Math.Abs(limitUsage.Value) * 100 > context.MaxLimitUsage;
 		}

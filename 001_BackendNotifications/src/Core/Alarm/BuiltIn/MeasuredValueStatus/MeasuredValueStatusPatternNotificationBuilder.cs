@@ -47,11 +47,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Measu
                                                                                             notableValuePolicy == AlarmService.NotableValuePolicy.AgainstRedRange ? "Subject_RedRange" : "Subject_YellowRange",
                                                                                             characteristicTextInformation.CharacteristicName);
 
-         var minTimeRaw = patternMeasurements.Min(m => m.TimeOrCreationDate);
-         var minimumTime = minTimeRaw.ToLocalTime();
+         var minimumTime = patternMeasurements.Min(m => m.TimeOrCreationDate).ToLocalTime();
 
-         var maxTimeRaw = patternMeasurements.Max(m => m.TimeOrCreationDate);
-         var maximumTime = maxTimeRaw.ToLocalTime();
+         var maximumTime = patternMeasurements.Max(m => m.TimeOrCreationDate).ToLocalTime();
 
          var textBuilder = new StringBuilder();
          if(patternMeasurements.Count == 1)

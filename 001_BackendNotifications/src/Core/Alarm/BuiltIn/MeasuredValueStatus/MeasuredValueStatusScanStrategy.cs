@@ -105,7 +105,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Measu
 		{
 			if (context.CurrentCandidate is null)
 				return;
-			if (context.IsCurrentCandidateNotable == false)
+			if (!context.IsCurrentCandidateNotable)
 				return;
 
 			// For right pattern, the initial measurement is already added with the left patterns candidate.

@@ -127,7 +127,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Measu
 			var partUuid = businessEvent.GetPartUuid();
 			if (partUuid == null)
 			{
-				Log.Error($"The business event has no part id set.");
+				Log.Error("The business event has no part id set.");
 				return context;
 			}
 

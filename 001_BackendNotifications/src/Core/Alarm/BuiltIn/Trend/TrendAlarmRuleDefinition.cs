@@ -33,7 +33,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Trend
 
 		public TrendAlarmRuleDefinition()
 		{
-			PropertyDefinitionCollectionBuilder collections =
+			AvailableAlarmRuleSettings =
 				new PropertyDefinitionCollectionBuilder
 				{
 					Categories = new[]
@@ -50,9 +50,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Trend
 						CommonPropertyDefinitions.CreateMinNumberOfMeasurementsPropertyDefinition(
 							defaultValue: 6, propertyMinimum: 6)
 					}.ToImmutableDictionary(e => e.Id)
-				};
-
-			AvailableAlarmRuleSettings = collections.ToImmutable();
+				}.ToImmutable();
 		}
 
 		public override bool CanProcess(IBusinessEvent businessEvent)

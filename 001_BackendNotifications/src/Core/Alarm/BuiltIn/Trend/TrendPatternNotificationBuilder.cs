@@ -78,7 +78,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Trend
 			string notificationMessage = message.ToString();
 
 			DateTimeOffset now = DateTimeOffset.UtcNow;
-			Notification.Notification notification = new Notification.Notification(subject, notificationMessage, notificationProperties)
+			return new Notification.Notification(subject, notificationMessage, notificationProperties)
 			{
 				AlarmRuleUuid = _AlarmRule.Uuid,
 				Type = "Trend",
@@ -92,8 +92,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Trend
 				CharacteristicUuids = new[] { _Characteristic.Uuid },
 				MeasurementUuids = measurements.Select(m => m.Uuid).ToArray()
 			};
-
-			return notification;
 		}
 
 		/// <inheritdoc />

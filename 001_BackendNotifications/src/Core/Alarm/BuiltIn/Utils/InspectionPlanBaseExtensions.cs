@@ -18,11 +18,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn
         /// <returns>The characteristic text information.</returns>
         public static CharacteristicTextInformation GetCharacteristicTextInformation( this InspectionPlanBase characteristic )
         {
-            {
-                return string.IsNullOrEmpty( characteristic.Path?.Name )
-                           ? characteristic.Path.ToRest().GetCharacteristicTextInformation( characteristic.Uuid.ToString() )
-                           : characteristic.Path.ToRest().GetCharacteristicTextInformation();
-            }
+            return string.IsNullOrEmpty( characteristic.Path?.Name )
+                       ? characteristic.Path.ToRest().GetCharacteristicTextInformation( characteristic.Uuid.ToString() )
+                       : characteristic.Path.ToRest().GetCharacteristicTextInformation();
         }
     }
 }
