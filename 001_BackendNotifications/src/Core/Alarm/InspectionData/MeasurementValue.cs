@@ -13,7 +13,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.InspectionDat
 			Attributes = value.HasValue
 				? new HashSet<IAttribute>
 				{
-					new Attribute( 1, value.Value ),
+					new Attribute( Domain.Data.WellKnownKeys.MeasuredValue, value.Value ),
 				}
 				: Enumerable.Empty<IAttribute>();
 		}

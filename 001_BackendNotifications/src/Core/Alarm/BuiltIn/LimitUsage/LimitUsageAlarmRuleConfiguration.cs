@@ -30,11 +30,10 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Limit
 		{
 			var defaultLimit = default(global::Common.WellKnownToleranceLimits);
 			var defaultAlarmPriority = AlarmService.Priority.Normal;
-			const int defaultMaxLimitUsage = 100;
 
 			var rawLimitValue = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.Measurement.Limit", defaultLimit.ToString());
 			var rawAlarmPriority = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.NotificationPriority", defaultAlarmPriority.ToString());
-			var rawMaxLimitUsage = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.Measurement.MaxLimitUsage", defaultMaxLimitUsage);
+			var rawMaxLimitUsage = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.Measurement.MaxLimitUsage", CommonPropertyDefinitions.MaxLimitUsageDefaultValue);
 			var rawCharacteristicNameFilter = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.Filter.CharacteristicName", string.Empty);
 			var measurementFilterConditions = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.Filter.Measurement", AttributeFilterConditions.Empty);
 			var characteristicFilterConditions = alarmRule.GetPropertyConfigurationValue("PiWeb.Config.Filter.Characteristic", AttributeFilterConditions.Empty);

@@ -31,8 +31,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Measu
 			var thresholdType = EnumParser<AlarmService.ThresholdType>.Parse( thresholdTypeName );
 			var priority = EnumParser<AlarmService.Priority>.Parse( priorityName );
 			var threshold = thresholdType == AlarmService.ThresholdType.AbsoluteCount
-				                ? alarmRule.GetPropertyConfigurationValue( "PiWeb.Config.Measurement.AbsoluteThreshold", 1 )
-				                : alarmRule.GetPropertyConfigurationValue( "PiWeb.Config.Measurement.RelativeThreshold", 10 );
+				                ? alarmRule.GetPropertyConfigurationValue( "PiWeb.Config.Measurement.AbsoluteThreshold", CommonPropertyDefinitions.AbsoluteThresholdDefaultValue )
+				                : alarmRule.GetPropertyConfigurationValue( "PiWeb.Config.Measurement.RelativeThreshold", CommonPropertyDefinitions.RelativeThresholdDefaultValue );
 
 			return new MeasurementStatusAlarmRuleConfiguration( characteristicNameFilter,
 			                                                    characteristicFilterConditions,

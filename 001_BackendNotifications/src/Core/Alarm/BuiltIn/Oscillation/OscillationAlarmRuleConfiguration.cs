@@ -22,7 +22,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Oscil
 			var measurementFilterConditions = alarmRule.GetPropertyConfigurationValue( "PiWeb.Config.Filter.Measurement", AttributeFilterConditions.Empty );
 			var characteristicFilterConditions = alarmRule.GetPropertyConfigurationValue( "PiWeb.Config.Filter.Characteristic", AttributeFilterConditions.Empty );
 			var priority = EnumParser<AlarmService.Priority>.Parse( alarmRule.GetPropertyConfigurationValue( "PiWeb.Config.NotificationPriority", AlarmService.Priority.Normal.ToString() ) );
-			var minNumberOfMeasurements = int.Parse( alarmRule.GetPropertyConfigurationValue( "PiWeb.Config.Measurement.Count", 14.ToString() ) );
+			var minNumberOfMeasurements = int.Parse( alarmRule.GetPropertyConfigurationValue( "PiWeb.Config.Measurement.Count", OscillationAlarmRuleDefinitionFacts.MinimalOscillationLengthPropertyDefault.ToString() ) );
 			return new OscillationAlarmRuleConfiguration( priority, characteristicNameFilter, characteristicFilterConditions, measurementFilterConditions, minNumberOfMeasurements );
 		}
 	}

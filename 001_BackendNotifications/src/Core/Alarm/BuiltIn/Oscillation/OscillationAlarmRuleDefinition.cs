@@ -37,7 +37,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Oscil
                     CommonPropertyDefinitions.CharacteristicNameFilterPropertyDefinition,
                     CommonPropertyDefinitions.CharacteristicFilterPropertyDefinition,
                     CommonPropertyDefinitions.MeasurementFilterPropertyDefinition,
-                    CommonPropertyDefinitions.CreateMinNumberOfMeasurementsPropertyDefinition(14, 14)
+                    CommonPropertyDefinitions.CreateMinNumberOfMeasurementsPropertyDefinition(OscillationAlarmRuleDefinitionFacts.MinimalOscillationLengthPropertyDefault, OscillationAlarmRuleDefinitionFacts.MinimalOscillationLengthPropertyMinimum)
                 }.ToImmutableDictionary(e => e.Id)
             }.ToImmutable();
         }

@@ -36,7 +36,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Trend
 
             Priority priority = EnumParser<Priority>.Parse( alarmRule.GetPropertyConfigurationValue<String>( "PiWeb.Config.NotificationPriority", Priority.Low.ToString() ) );
 
-            var minNumberOfMeasurements = int.Parse( alarmRule.GetPropertyConfigurationValue<String>( "PiWeb.Config.Measurement.Count", 6.ToString() ) );
+            var minNumberOfMeasurements = int.Parse( alarmRule.GetPropertyConfigurationValue<String>( "PiWeb.Config.Measurement.Count", TrendAlarmRuleDefinitionFacts.MinimalTrendLengthPropertyDefault.ToString() ) );
 
             return new TrendAlarmRuleConfiguration( priority, nameFilter, characteristicFilterConditions, measurementFilterConditions, minNumberOfMeasurements );
         }

@@ -48,7 +48,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Trend
 						CommonPropertyDefinitions.CharacteristicFilterPropertyDefinition,
 						CommonPropertyDefinitions.MeasurementFilterPropertyDefinition,
 						CommonPropertyDefinitions.CreateMinNumberOfMeasurementsPropertyDefinition(
-							defaultValue: 6, propertyMinimum: 6)
+							defaultValue: TrendAlarmRuleDefinitionFacts.MinimalTrendLengthPropertyDefault, propertyMinimum: TrendAlarmRuleDefinitionFacts.MinimalTrendLengthPropertyMinimum)
 					}.ToImmutableDictionary(e => e.Id)
 				}.ToImmutable();
 		}

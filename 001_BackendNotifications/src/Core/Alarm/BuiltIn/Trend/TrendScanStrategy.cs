@@ -139,7 +139,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Trend
 				return false;
 			}
 
-			if( context.MeasurementGap >= 15 )
+			if( context.MeasurementGap >= TrendAlarmRuleDefinitionFacts.MaxMeasuredValueGap )
 			{
 				return false;
 			}

@@ -40,7 +40,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Commo
          _AdjacentMeasurementSearchCriteria = new MeasurementSearchCriteria(measurementAttributeFilterConditions, new Guid[0]);
          _CharacteristicUuids = characteristicUuids ?? throw new ArgumentNullException(nameof(characteristicUuids));
 
-         if (_CharacteristicUuids.Count > 500)
+         if (_CharacteristicUuids.Count > Constants.MaxCharacteristicFiltersPerSqlStatement)
          {
             _CharacteristicUuids = null;
          }

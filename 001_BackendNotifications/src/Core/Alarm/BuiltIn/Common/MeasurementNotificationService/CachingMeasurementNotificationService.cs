@@ -111,7 +111,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm.BuiltIn.Commo
             return FetchNotificationsUnfilteredByCharacteristics(condition);
          }
 
-         if (_CharacteristicUuids.Count <= 500)
+         if (_CharacteristicUuids.Count <= Constants.MaxCharacteristicFiltersPerSqlStatement)
          {
             return FetchNotificationsFilteredByCharacteristics(condition, _CharacteristicUuids);
          }
