@@ -12,7 +12,7 @@ using InspectionPlan = Zenlelio.WELVIREL.PiWeb.Backend.Application.AppServices.D
 namespace Zenlelio.WELVIREL.PiWeb.Backend.Notifications.Core.Alarm
 {
     /// <summary>
-    ///     Internal 1:1 implementation of IAlarmDataService but conform to Alarmrun styleguide
+    ///     Internal 1:1 implementation of IAlarmDataService but conform to AlarmRuleDefinitionRuntime styleguide
     /// </summary>
     public class AlarmDataService : Extensions.AlarmRuleDefinitionRuntime.Api.V2.Integration.IAlarmDataService
     {
